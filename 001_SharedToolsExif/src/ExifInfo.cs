@@ -28,7 +28,7 @@ namespace Shared.Tools.Exif {
 		private string sfocalLength = string.Empty;
 		private string flash = string.Empty;
 		private string meteringMode = string.Empty;
-		private ImgOrientation orientation = ImgOrientation.TopLeft;
+		private ImgOrientation orientation = ImgOrientation.Top_left;
 
 		public ExifInfo(Image image) {
 			this.image = image;
@@ -46,7 +46,7 @@ namespace Shared.Tools.Exif {
 		/// <summary>
 		/// Each tag is read in its own try block, so one missing or malformed tag never stops the
 		/// rest. On failure the display string holds the exception message instead of a value.
-		/// Orientation failures are swallowed and it stays TopLeft.
+		/// Orientation failures are swallowed and it stays Top_left.
 		/// </summary>
 		private void LoadProperties() {
 			ushort index = 0;
