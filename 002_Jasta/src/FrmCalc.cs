@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using lvTool;
+using Shared.Tools.ListView;
 
 namespace Jasta
 {

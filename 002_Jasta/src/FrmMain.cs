@@ -669,7 +669,7 @@ namespace Jasta
         /// </summary>
         protected override void OnClosing(CancelEventArgs e)
 		{
-			string appDir = Application.LocalUserAppDataPath.Substring(0,Application.LocalUserAppDataPath.LastIndexOf("\\"));
+			string appDir = Application.LocalUserAppDataPath.Substring(0,Application.LocalUserAppDataPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar));
 			if (Directory.Exists(appDir))
 			{
 				foreach(string dir in Directory.GetDirectories(appDir))

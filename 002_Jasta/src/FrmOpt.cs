@@ -905,7 +905,7 @@ namespace Jasta
 		{
 			// LocalUserAppDataPath ends in a version folder. Cutting off the last segment keeps
 			// one config file for all versions.
-			string filename = System.Windows.Forms.Application.LocalUserAppDataPath.Substring(0,System.Windows.Forms.Application.LocalUserAppDataPath.LastIndexOf("\\")) + "\\jasta.config.xml";
+			string filename = System.Windows.Forms.Application.LocalUserAppDataPath.Substring(0,System.Windows.Forms.Application.LocalUserAppDataPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + "\\jasta.config.xml";
 			if (!System.IO.File.Exists(filename))
 			{
 				// lese configdatei im Installationspfad
@@ -1014,7 +1014,7 @@ namespace Jasta
 			try
 			{
 				// Encoding.Default is the system ANSI code page.
-				XmlTextWriter w = new XmlTextWriter(System.Windows.Forms.Application.LocalUserAppDataPath.Substring(0,System.Windows.Forms.Application.LocalUserAppDataPath.LastIndexOf("\\")) + "\\jasta.config.xml", System.Text.Encoding.Default);
+				XmlTextWriter w = new XmlTextWriter(System.Windows.Forms.Application.LocalUserAppDataPath.Substring(0,System.Windows.Forms.Application.LocalUserAppDataPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar)) + "\\jasta.config.xml", System.Text.Encoding.Default);
 				w.Formatting = Formatting.Indented;
 
 				w.WriteStartDocument();

@@ -8,7 +8,7 @@ using System.ComponentModel;
 using System.Resources;
 using System.Xml.Serialization;
 
-using LvTool;
+using Shared.Tools.ListView;
 
 namespace Jasta
 {
