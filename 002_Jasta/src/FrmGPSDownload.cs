@@ -373,7 +373,7 @@ public class FrmGPSDownload : System.Windows.Forms.Form
     public struct RECORD
     {                                     /* Offset  Offset   Offset */
                                           /* Both    Type 0   Type 1 */
-        [MarshalAs(UnmanagedType.I1)]
+        [MarshalAs(UnmanagedType.U1)]
         public char type;                 /* 0       0        0      Record type 0 = Waypoint, 1 = Trackpoint */
         /// <summary>
         /// Pack = 1 keeps the offsets shown in the comment columns. For ANSI ByValTStr, SizeConst
@@ -381,11 +381,11 @@ public class FrmGPSDownload : System.Windows.Forms.Form
         /// </summary>
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 41)]
         public string ident;              /* 1       1        1      Waypoint Identifier */
-        [MarshalAs(UnmanagedType.I1)]
+        [MarshalAs(UnmanagedType.U1)]
         public char ns;                   /* 42      42       2      N,S */
         [MarshalAs(UnmanagedType.R8)]
         public double la;                 /* 43      43       3      Local Latitude in degrees */
-        [MarshalAs(UnmanagedType.I1)]
+        [MarshalAs(UnmanagedType.U1)]
         public char ew;                   /* 51      51       11     E,W */
         [MarshalAs(UnmanagedType.R8)]
         public double lo;                 /* 52      52       12     Local longitude in degrees */
@@ -433,7 +433,7 @@ public class FrmGPSDownload : System.Windows.Forms.Form
         public short icon_dspl;           /* 176     ------   136    Graphic Display Symbol ID */
         [MarshalAs(UnmanagedType.I1)]
         public byte color;                /* 178     ------   138    Symbol Color */
-        [MarshalAs(UnmanagedType.I1)]
+        [MarshalAs(UnmanagedType.U1)]
         public char topclass;             /* 179     ------   139    NDB,Intersection,VOR,Airport */
         [MarshalAs(UnmanagedType.I1)]
         public byte status;               /* 180     ------   140    Used or Deleted */
