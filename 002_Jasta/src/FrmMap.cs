@@ -589,7 +589,7 @@ namespace Jasta
 			objCopy.SetData(System.Windows.Forms.DataFormats.Bitmap, false, bmpImg);
 			// Passing true keeps the data on the clipboard after the application exits.
 			Clipboard.SetDataObject(objCopy, true);
-			bmpImg.Dispose();
+			// The bitmap is not disposed: this host's clipboard keeps it and reads it only when it is pasted.
 		}
 		#endregion
 
