@@ -25,14 +25,17 @@ namespace Jasta.Tests
 		[DllImport("__Internal")] static extern IntPtr mono_get_string_class();
 		[DllImport("__Internal")] static extern IntPtr mono_array_new(IntPtr domain, IntPtr klass, IntPtr n);
 		[DllImport("__Internal")] static extern int mono_runtime_exec_main(IntPtr method, IntPtr args, IntPtr exc);
+		[DllImport("__Internal")] static extern int mono_runtime_set_main_args(int argc, string[] argv);
 
 		/// <summary>
 		/// FrmMain reads its product and version from the entry assembly, which the test host does
 		/// not have: running one of the program's static methods as Mono runs a Main makes the
-		/// program the entry assembly, as when it is started.
+		/// program the entry assembly, as when it is started, and its path the command line's first
+		/// word, from which Application.StartupPath comes.
 		/// </summary>
 		static void EnterProgram()
 		{
+			mono_runtime_set_main_args(1, new[] { typeof(FrmMain).Assembly.Location });
 			IntPtr method = typeof(FrmMain).GetMethod("ChangeLanguage", Any).MethodHandle.Value;
 			mono_runtime_exec_main(method, mono_array_new(mono_domain_get(), mono_get_string_class(), IntPtr.Zero), IntPtr.Zero);
 		}
