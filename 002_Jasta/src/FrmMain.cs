@@ -2646,6 +2646,7 @@ namespace Jasta
 						{
 							gpsPoint = this.arTrack[0] as GpsPoint;
 						}
+						this.frmPolar.Mark = gpsPoint;
 					}
 				}
 				this.frmPolar.Closed +=new EventHandler(frmPolar_Closed);
@@ -2701,6 +2702,7 @@ namespace Jasta
 						{
 							gpsPoint = this.arTrack[0] as GpsPoint;
 						}
+						this.frmProfile.Mark = gpsPoint;
 					}
 				}
 				this.frmProfile.Closed +=new EventHandler(frmProfile_Closed);
@@ -2882,9 +2884,9 @@ namespace Jasta
 			// Always writes to the same file in the temp folder, overwriting the previous one, and
 			// opens it with the program associated with .kml.
 			string tmpFile = Path.GetTempPath();
-			if (tmpFile.Length > 0 && !tmpFile.EndsWith("\\"))
+			if (tmpFile.Length > 0 && !tmpFile.EndsWith(Path.DirectorySeparatorChar.ToString()))
 			{
-				tmpFile += "\\";
+				tmpFile += Path.DirectorySeparatorChar;
 			}
 			tmpFile += "jasta_tmp.kml";
 
