@@ -66,7 +66,7 @@ namespace Jasta.Tests
 				{
 					Func<string, string> text = n => Ctl<TextBox>(d, n).Text;
 					seen.Add(text("edtLat1") + " " + text("edtLon1") + " " + text("edtLat2") + " " + text("edtLon2"));
-					seen.Add(double.Parse(text("edtDist")).ToString("0.0000"));
+					seen.Add(double.Parse(text("edtDist")).ToString("0.00000"));
 					Ctl<RadioButton>(d, "rbSphere").Checked = true;
 					seen.Add(double.Parse(text("edtDist")).ToString("0.00000") + " " + double.Parse(text("edtSpeed")).ToString("0.000"));
 					Ctl<TextBox>(d, "edtHeight1").Text = "0.1";
@@ -83,7 +83,7 @@ namespace Jasta.Tests
 				App.Click(form, "Calculator");
 				// 0.002 degree north is 0.22224 km on the sphere, 40.003 km/h over the 20 s between the
 				// points; the heights count only when both are given (0.3 km apart: 0.37335 km).
-				Assert.Equal(new object[] { "47.5 8.5 47.502 8.5", "0.2225", "0.22224 40.003", "0.22224", "0.37335", "-012 45 00", "-12.76" }, seen.ToArray());
+				Assert.Equal(new object[] { "47.5 8.5 47.502 8.5", "0.22223", "0.22224 40.003", "0.22224", "0.37335", "-012 45 00", "-12.76" }, seen.ToArray());
 				App.Close(form);
 			});
 		}
@@ -255,10 +255,10 @@ namespace Jasta.Tests
 				});
 				App.Click(form, "Speed");
 				App.Pump(100);
-				Assert.Equal(new object[] { "48.34", "40.06", "40.06", "12.09", "0.00",
-					"Distance at >= 48.34 km/h: 0.1343 km [27.34%]", "Time at >= 48.34 km/h: 00:00:10 [14.29%]", "Average speed at >= 48.34 km/h: 48.3402 km/h",
-					"2 seconds 48.34 3" }, seen.GetRange(0, 9).ToArray());
-				Assert.Equal(new object[] { "60 seconds 22.79 1", "250 m 22.79 1", "1 nm 0.00 0", "File Tracks 2" }, new[] { seen[12], seen[15], seen[19], seen[20] });
+				Assert.Equal(new object[] { "48.27", "40.00", "40.00", "12.07", "0.00",
+					"Distance at >= 48.27 km/h: 0.1341 km [27.34%]", "Time at >= 48.27 km/h: 00:00:10 [14.29%]", "Average speed at >= 48.27 km/h: 48.2744 km/h",
+					"2 seconds 48.27 3" }, seen.GetRange(0, 9).ToArray());
+				Assert.Equal(new object[] { "60 seconds 22.76 1", "250 m 22.76 1", "1 nm 0.00 0", "File Tracks 2" }, new[] { seen[12], seen[15], seen[19], seen[20] });
 				Assert.Equal(new[] { 4 }, list.SelectedIndices.Cast<int>().ToArray());
 
 				App.When<FrmSpeed>(d =>

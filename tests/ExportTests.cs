@@ -76,6 +76,10 @@ namespace Jasta.Tests
 				FrmMain form = Start(2);
 				List<string[]> rows = App.Rows(form);
 				string path = Save(form, 1, "saved.gpx");
+				XmlDocument saved = new XmlDocument();
+				saved.Load(path);
+				XmlElement bounds = (XmlElement)saved.GetElementsByTagName("bounds")[0];
+				Assert.Equal(new[] { "47.5", "8.5", "47.51", "8.523" }, new[] { "minlat", "minlon", "maxlat", "maxlon" }.Select(bounds.GetAttribute).ToArray());
 				App.Call(form, "OpenFile", path);
 				App.Get<ComboBox>(form, "cbTracks").SelectedIndex = 2;
 				App.Pump(100);

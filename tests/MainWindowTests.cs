@@ -30,10 +30,10 @@ namespace Jasta.Tests
 				Assert.Equal("47.501000", rows[1][2]);
 				Assert.Equal("8.500000", rows[1][3]);
 				Assert.Equal("405.00", rows[1][4]);
-				Assert.Equal("0.1113", rows[1][5]);
-				Assert.Equal("40.06", rows[1][6]);
+				Assert.Equal("0.1111", rows[1][5]);
+				Assert.Equal("40.00", rows[1][6]);
 				Assert.Equal("045", rows[4][8]);
-				Assert.Equal("Trip: 0.4911 km, 25.26 km/h", Status(form, "sbPanelTrip"));
+				Assert.Equal("Trip: 0.4904 km, 25.22 km/h", Status(form, "sbPanelTrip"));
 				tracks.SelectedIndex = 2;
 				App.Pump(100);
 				Assert.Equal(8, App.Rows(form).Count);
@@ -136,15 +136,15 @@ namespace Jasta.Tests
 				list.Items[0].Selected = true;
 				list.Items[1].Selected = true;
 				App.Pump(200);
-				Assert.Equal("Selection: 0.1127 km, 13.53 km/h", Status(form, "sbPanelSelection"));
+				Assert.Equal("Selection: 0.1126 km, 13.51 km/h", Status(form, "sbPanelSelection"));
 
 				list.Items[0].Selected = false;
 				App.Click(form, "Delete");
 				App.Pump(100);
 				var rows = App.Rows(form);
 				Assert.Equal(2, rows.Count);
-				Assert.Equal("0.2255", rows[1][5]);
-				Assert.Equal("13.53", rows[1][6]);
+				Assert.Equal("0.2252", rows[1][5]);
+				Assert.Equal("13.51", rows[1][6]);
 				App.Close(form);
 			});
 		}

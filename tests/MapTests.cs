@@ -211,7 +211,7 @@ namespace Jasta.Tests
 				App.MouseClick(App.Get<CheckBox>(map, "checkFindPos"));
 				Assert.False(App.Get<CheckBox>(map, "checkMeassure").Checked);
 				Xdo("mousemove " + ScreenAt(pic, a));
-				Assert.Equal(p3.Time.ToString() + Environment.NewLine + "12.09 km/h", TipText(pic));
+				Assert.Equal(p3.Time.ToString() + Environment.NewLine + "12.07 km/h", TipText(pic));
 				// The tip is shown, without the focus, with its lower left corner at the mouse.
 				Assert.Equal(new Point(Control.MousePosition.X, Control.MousePosition.Y - Tip(pic).Height), Tip(pic).Location);
 				Assert.Same(map, Form.ActiveForm);

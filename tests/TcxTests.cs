@@ -25,8 +25,8 @@ namespace Jasta.Tests
 					Assert.Equal(new[] { "1/1", "1/2", "1/3", "2/1", "2/2" }, rows.ConvertAll(r => r[0]).ToArray());
 					Assert.Equal("47.501000", rows[1][2]);
 					Assert.Equal("405.00", rows[1][4]);
-					Assert.Equal("0.1113", rows[1][5]);
-					Assert.Equal("40.06", rows[1][6]);
+					Assert.Equal("0.1111", rows[1][5]);
+					Assert.Equal("40.00", rows[1][6]);
 					Assert.Equal("408.00", rows[4][4]);
 					tracks.SelectedIndex = 1;
 					App.Pump(100);

@@ -96,7 +96,7 @@ namespace Jasta.Tests
 				FrmProfile profile = Open<FrmProfile>(form, "chkProfile", "frmProfile");
 				Select(form, 3);
 				StatusBar status = App.Find<StatusBar>(profile, s => true);
-				Assert.Equal(new[] { "Height: 412.000 m", "Gradient: 1.49 %", "Uphill: 0.357 [km]", "Downhill: 0.000 [km]" },
+				Assert.Equal(new[] { "Height: 412.000 m", "Gradient: 1.49 %", "Uphill: 0.356 [km]", "Downhill: 0.000 [km]" },
 					Array.ConvertAll(new StatusBarPanel[] { status.Panels[0], status.Panels[1], status.Panels[2], status.Panels[3] }, p => p.Text));
 
 				// The fourth point lies at 0.3568 of 2.2252 km: x 160 of the 1000 wide profile.
@@ -123,7 +123,7 @@ namespace Jasta.Tests
 				Assert.Equal("225° SW", wind.Text);
 				Bitmap copy = CopyToClipboard(polar);
 				int x = copy.Width / 2, y = copy.Height / 2, r = Math.Min(copy.Width, copy.Height) / 2 - 25;
-				// The scale is 50 km/h: the point's 12.09 km/h in red, the top 48.34 km/h at heading 45 in blue beyond it.
+				// The scale is 50 km/h: the point's 12.07 km/h in red, the top 48.27 km/h at heading 45 in blue beyond it.
 				Assert.Equal(Color.Red.ToArgb(), copy.GetPixel(x, y - r * 10 / 50).ToArgb());
 				Assert.Equal(Color.DarkBlue.ToArgb(), copy.GetPixel(x, y - r * 40 / 50).ToArgb());
 

@@ -676,7 +676,7 @@ namespace Jasta
 		{
 			double a = 6378137.0;
 			double e = 0.0033493;
-			double phgrs80_du = a * (1.0 - e * Math.Pow(Math.Sin((l1 + l2) / 2.0), 2.0));
+			double phgrs80_du = a * (1.0 - e * Math.Pow(Math.Sin((l1 + l2) / 2.0 * Math.PI / 180), 2.0));
 			double ds = (Math.Cos((g1 * Math.PI / 180) - (g2 * Math.PI / 180)) - 1.0) * Math.Cos(l1 * Math.PI / 180) * Math.Cos(l2 * Math.PI / 180) 
 				+ Math.Cos((l1 * Math.PI / 180) - (l2 * Math.PI / 180));
 			ds = phgrs80_du * Math.Acos(ds);

@@ -2986,10 +2986,10 @@ namespace Jasta
 
 			// Bounds
 			xmlWriter.WriteStartElement("bounds");
-			xmlWriter.WriteAttributeString("maxlat", gpxFileInfo.MaxLatitude.ToString().Replace(",", "."));
-			xmlWriter.WriteAttributeString("minlon", gpxFileInfo.MinLonitude.ToString().Replace(",", "."));
-			xmlWriter.WriteAttributeString("minlat", gpxFileInfo.MinLatitude.ToString().Replace(",", "."));
-			xmlWriter.WriteAttributeString("maxlon", gpxFileInfo.MaxLonitude.ToString().Replace(",", "."));
+			xmlWriter.WriteAttributeString("maxlat", gpxFileInfo.MinLatitude.ToString().Replace(",", "."));
+			xmlWriter.WriteAttributeString("minlon", gpxFileInfo.MaxLonitude.ToString().Replace(",", "."));
+			xmlWriter.WriteAttributeString("minlat", gpxFileInfo.MaxLatitude.ToString().Replace(",", "."));
+			xmlWriter.WriteAttributeString("maxlon", gpxFileInfo.MinLonitude.ToString().Replace(",", "."));
 			xmlWriter.WriteEndElement();
 
 			//waypoints

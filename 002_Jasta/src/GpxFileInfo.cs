@@ -76,13 +76,13 @@ namespace Jasta {
             public string DownAltitude { get { return FrmCalc.ConvDistance(gpxFileInfo.AltitudeDown, UnitsLength.Meter, FrmMain.Settings.UnitHeight).ToString() + " " + JastaSettings.ToString(FrmMain.Settings.UnitHeight); } }
 
             [GlobalizedProperty("PROP_MINLAT_NAME", Category = "PROP_GPXTRACK_CAT", Description = "PROP_MINLAT_DESC", Table = "Jasta.strings")]
-            public double LatitudeMin { get { return gpxFileInfo.MinLatitude; } }
+            public double LatitudeMin { get { return gpxFileInfo.MaxLatitude; } }
             [GlobalizedProperty("PROP_MAXLAT_NAME", Category = "PROP_GPXTRACK_CAT", Description = "PROP_MAXLAT_DESC", Table = "Jasta.strings")]
-            public double LatitudeMax { get { return gpxFileInfo.MaxLatitude; } }
+            public double LatitudeMax { get { return gpxFileInfo.MinLatitude; } }
             [GlobalizedProperty("PROP_MINLON_NAME", Category = "PROP_GPXTRACK_CAT", Description = "PROP_MINLON_DESC", Table = "Jasta.strings")]
-            public double LonitudeMin { get { return gpxFileInfo.MinLonitude; } }
+            public double LonitudeMin { get { return gpxFileInfo.MaxLonitude; } }
             [GlobalizedProperty("PROP_MAXLON_NAME", Category = "PROP_GPXTRACK_CAT", Description = "PROP_MAXLON_DESC", Table = "Jasta.strings")]
-            public double LonitudeMax { get { return gpxFileInfo.MaxLonitude; } }
+            public double LonitudeMax { get { return gpxFileInfo.MinLonitude; } }
         }
 
         protected string path = string.Empty;
