@@ -196,12 +196,60 @@ namespace Jasta.Tests
 			return new System.Resources.ResourceManager("Jasta.strings", typeof(FrmMain).Assembly).GetString(key);
 		}
 
+		/// <summary>Runs xdotool with args, as a user's mouse or keys through the display, then pumps.</summary>
+		public static void Xdo(string args, int pumpMs = 200)
+		{
+			Process.Start("xdotool", args).WaitForExit();
+			Pump(pumpMs);
+		}
+
 		/// <summary>Clicks the control with the mouse, as a user does, through the display.</summary>
 		public static void MouseClick(Control c)
 		{
 			System.Drawing.Point p = c.PointToScreen(new System.Drawing.Point(c.Width / 2, c.Height / 2));
-			Process.Start("xdotool", "mousemove " + p.X + " " + p.Y + " click 1").WaitForExit();
-			Pump(100);
+			Xdo("mousemove " + p.X + " " + p.Y + " click 1", 100);
+		}
+
+		/// <summary>The settings file that FrmOpt writes and the next start reads.</summary>
+		public static string ConfigFile
+		{
+			get { return Path.Combine(Path.GetDirectoryName(Application.LocalUserAppDataPath), "jasta.config.xml"); }
+		}
+
+		/// <summary>Runs body, and puts back the settings file as it was before.</summary>
+		public static void KeepConfig(Action body)
+		{
+			byte[] old = File.Exists(ConfigFile) ? File.ReadAllBytes(ConfigFile) : null;
+			try { body(); }
+			finally
+			{
+				if (old != null) File.WriteAllBytes(ConfigFile, old);
+				else File.Delete(ConfigFile);
+			}
+		}
+
+		/// <summary>
+		/// The next file dialog (Mono's own, a form inside the component) gets the file, of that type, and OK,
+		/// once it has been shown for ten ticks: clicked while it still fills its list, the open dialog hangs.
+		/// </summary>
+		public static void AnswerFileDialog(string file, int filterIndex)
+		{
+			int ticks = 0;
+			When(f =>
+			{
+				System.Windows.Forms.FileDialog d = f.GetType().Name == "DialogForm" ? Get<CommonDialog>(f, "owner") as System.Windows.Forms.FileDialog : null;
+				if (d == null || ticks++ < 10) return false;
+				Get<ComboBox>(d, "fileTypeComboBox").SelectedIndex = filterIndex - 1;
+				Get<ComboBox>(d, "fileNameComboBox").Text = file;
+				Get<Button>(d, "openSaveButton").PerformClick();
+				return true;
+			});
+		}
+
+		/// <summary>The track point behind row i of the main list.</summary>
+		public static GpsPoint Point(FrmMain form, int i)
+		{
+			return (GpsPoint)Get<System.Collections.ArrayList>(form, "arTrack")[i];
 		}
 
 		/// <summary>Clicks the button of the window that shows text.</summary>

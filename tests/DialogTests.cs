@@ -25,18 +25,11 @@ namespace Jasta.Tests
 		/// <summary>Runs body with no jasta.config.xml, and puts back what was there before.</summary>
 		static void WithoutConfig(Action body)
 		{
-			App.Run(() =>
+			App.Run(() => App.KeepConfig(() =>
 			{
-				string cfg = Path.Combine(Path.GetDirectoryName(Application.LocalUserAppDataPath), "jasta.config.xml");
-				byte[] saved = File.Exists(cfg) ? File.ReadAllBytes(cfg) : null;
-				File.Delete(cfg);
-				try { body(); }
-				finally
-				{
-					if (saved != null) File.WriteAllBytes(cfg, saved);
-					else File.Delete(cfg);
-				}
-			});
+				File.Delete(App.ConfigFile);
+				body();
+			}));
 		}
 
 		/// <summary>Opens the options from the main window and sets them as set does, then OK.</summary>
@@ -49,7 +42,6 @@ namespace Jasta.Tests
 
 		static string[] Column(FrmMain form, int col) { return App.Rows(form).ConvertAll(r => r[col]).ToArray(); }
 
-		static GpsPoint Point(FrmMain form, int i) { return (GpsPoint)App.Get<ArrayList>(form, "arTrack")[i]; }
 
 		[Fact]
 		public void CalculatorTakesTheSelectionAndGivesDistanceSpeedAndDegrees()
@@ -137,7 +129,7 @@ namespace Jasta.Tests
 				var rows = App.Rows(form);
 				Assert.Equal(14, rows.Count);
 				Assert.Equal("1/14", rows[13][0]);
-				Assert.Equal(Point(form, 0).Time.AddSeconds(65).ToString("T"), rows[13][1]);
+				Assert.Equal(App.Point(form, 0).Time.AddSeconds(65).ToString("T"), rows[13][1]);
 				Assert.Equal("1328.74", rows[2][4]);
 				// 0.001 degree north on the sphere is 111.12 m, with 5 m of height 111.2324 m.
 				Assert.Equal("111.2324", rows[2][5]);
@@ -167,11 +159,11 @@ namespace Jasta.Tests
 				Options(form, d => d.RemoveErrors = true);
 				Assert.Equal(new[] { "1/1", "1/2", "1/3" }, Column(form, 0));
 
-				string config = File.ReadAllText(Path.Combine(Path.GetDirectoryName(Application.LocalUserAppDataPath), "jasta.config.xml"));
+				string config = File.ReadAllText(App.ConfigFile);
 				Options(form, d => { d.Speed = UnitsSpeed.Knots; d.RemoveErrors = false; }, "Cancel");
 				Assert.Equal(new[] { "1/1", "1/2", "1/3" }, Column(form, 0));
 				Assert.Equal("Speed [km/h]", list.Columns[6].Text);
-				Assert.Equal(config, File.ReadAllText(Path.Combine(Path.GetDirectoryName(Application.LocalUserAppDataPath), "jasta.config.xml")));
+				Assert.Equal(config, File.ReadAllText(App.ConfigFile));
 				App.Close(form);
 			});
 		}
@@ -213,7 +205,7 @@ namespace Jasta.Tests
 			App.Run(() =>
 			{
 				FrmMain form = Morning();
-				DateTime[] before = Array.ConvertAll(new[] { 0, 1, 4 }, i => Point(form, i).Time);
+				DateTime[] before = Array.ConvertAll(new[] { 0, 1, 4 }, i => App.Point(form, i).Time);
 				App.When<FrmDate>(d =>
 				{
 					DateTime to = before[0].AddDays(1).AddMinutes(90);
@@ -223,12 +215,12 @@ namespace Jasta.Tests
 				});
 				App.Click(form, "Date...");
 				TimeSpan shift = new TimeSpan(1, 1, 30, 0);
-				Assert.Equal(Array.ConvertAll(before, t => t + shift), Array.ConvertAll(new[] { 0, 1, 4 }, i => Point(form, i).Time));
+				Assert.Equal(Array.ConvertAll(before, t => t + shift), Array.ConvertAll(new[] { 0, 1, 4 }, i => App.Point(form, i).Time));
 				Assert.Equal((before[2] + shift).TimeOfDay, App.Get<DateTimePicker>(form, "timePicker2").Value.TimeOfDay);
 
 				App.When<FrmDate>(d => App.Click(d, "OK"));
 				App.Click(form, "Date...");
-				Assert.Equal(before[0] + shift, Point(form, 0).Time);
+				Assert.Equal(before[0] + shift, App.Point(form, 0).Time);
 				App.Close(form);
 			});
 		}

@@ -29,8 +29,6 @@ namespace Jasta.Tests
 
 		static MapImage Pic(FrmMap map) { return App.Get<MapImage>(map, "pic"); }
 
-		static GpsPoint Pt(FrmMain form, int i) { return (GpsPoint)App.Get<ArrayList>(form, "arTrack")[i]; }
-
 		static Point At(MapImage pic, GpsPoint p) { return pic.GpsToPoint(p.Lonitude, p.Latitude); }
 
 		static Point Mid(MapImage pic, GpsPoint a, GpsPoint b)
@@ -56,12 +54,6 @@ namespace Jasta.Tests
 				for (int y = p.Y - 1; y <= p.Y + 1; y++)
 					if (Rgb(bmp, new Point(x, y)) == rgb) return true;
 			return false;
-		}
-
-		static void Xdo(string args)
-		{
-			Process.Start("xdotool", args).WaitForExit();
-			App.Pump(200);
 		}
 
 		static string ScreenAt(Control c, Point p)
@@ -92,24 +84,12 @@ namespace Jasta.Tests
 			App.Pump(200);
 		}
 
-		static void KeepSettingsFile(Action body)
-		{
-			string file = Path.Combine(Path.GetDirectoryName(Application.LocalUserAppDataPath), "jasta.config.xml");
-			byte[] old = File.Exists(file) ? File.ReadAllBytes(file) : null;
-			try { body(); }
-			finally
-			{
-				if (old != null) File.WriteAllBytes(file, old);
-				else File.Delete(file);
-			}
-		}
-
 		const int Gray = 0x808080, Black = 0, Red = 0xFF0000, White = 0xFFFFFF, MapGreen = 0xC8F0C8;
 
 		[Fact]
 		public void MapOpensBesideTheMainWindowOnABlankMapOrTheConfiguredImage()
 		{
-			App.Run(() => KeepSettingsFile(() =>
+			App.Run(() => App.KeepConfig(() =>
 			{
 				FrmMain form = Start();
 				Select(form, 1, 1);
@@ -119,19 +99,19 @@ namespace Jasta.Tests
 				Assert.Equal(new Point(form.Right, form.Top), map.Location);
 				Assert.Equal("", map.File);
 				Bitmap shot = Shot(pic);
-				Point p0 = At(pic, Pt(form, 0)), p1 = At(pic, Pt(form, 1));
+				Point p0 = At(pic, App.Point(form, 0)), p1 = At(pic, App.Point(form, 1));
 				foreach (GpsPoint p in App.Get<ArrayList>(form, "arTrack"))
 					Assert.True(new Rectangle(Point.Empty, pic.Size).Contains(At(pic, p)));
-				Assert.True(Near(shot, Mid(pic, Pt(form, 3), Pt(form, 4)), Gray));
+				Assert.True(Near(shot, Mid(pic, App.Point(form, 3), App.Point(form, 4)), Gray));
 				Assert.Equal(Red, Rgb(shot, new Point(p1.X + 6, p1.Y)));
 				Assert.Equal(Red, Rgb(shot, new Point(p0.X + 3, p0.Y - 12)));
 				Assert.Equal(White, Rgb(shot, new Point(p0.X + 50, p0.Y - 50)));
 
 				SetMapInOptions(form, App.Data("map.png"), new PointF(8.49f, 47.51f), new PointF(8.51f, 47.49f));
 				Assert.Equal(App.Data("map.png"), map.File);
-				Assert.Equal(new Point(100, 100), At(pic, Pt(form, 0)));
+				Assert.Equal(new Point(100, 100), At(pic, App.Point(form, 0)));
 				shot = Shot(pic);
-				Assert.True(Near(shot, Mid(pic, Pt(form, 3), Pt(form, 4)), Gray));
+				Assert.True(Near(shot, Mid(pic, App.Point(form, 3), App.Point(form, 4)), Gray));
 				Assert.Equal(MapGreen, Rgb(shot, new Point(150, 150)));
 				App.Close(form);
 			}));
@@ -146,13 +126,13 @@ namespace Jasta.Tests
 				Select(form, 0, 0);
 				FrmMap map = OpenMap(form);
 				MapImage pic = Pic(map);
-				Assert.False(map.IsPointVisible(Pt(form, 3)));
+				Assert.False(map.IsPointVisible(App.Point(form, 3)));
 				Select(form, 3, 4);
-				Assert.Same(Pt(form, 3), map.Mark);
-				Assert.True(map.IsPointVisible(Pt(form, 3)));
+				Assert.Same(App.Point(form, 3), map.Mark);
+				Assert.True(map.IsPointVisible(App.Point(form, 3)));
 				Bitmap shot = Shot(pic);
-				Assert.True(Near(shot, Mid(pic, Pt(form, 3), Pt(form, 4)), Black));
-				Assert.Equal(Red, Rgb(shot, new Point(At(pic, Pt(form, 3)).X + 6, At(pic, Pt(form, 3)).Y)));
+				Assert.True(Near(shot, Mid(pic, App.Point(form, 3), App.Point(form, 4)), Black));
+				Assert.Equal(Red, Rgb(shot, new Point(At(pic, App.Point(form, 3)).X + 6, At(pic, App.Point(form, 3)).Y)));
 				App.Close(form);
 			});
 		}
@@ -180,7 +160,7 @@ namespace Jasta.Tests
 				Assert.Equal(size, pic.Size);
 
 				Select(form, 4, 4);
-				Xdo("mousemove " + ScreenAt(pic, Mid(pic, Pt(form, 3), Pt(form, 4))));
+				App.Xdo("mousemove " + ScreenAt(pic, Mid(pic, App.Point(form, 3), App.Point(form, 4))));
 				string coord = App.Get<StatusBarPanel>(map, "sbPanelCoord").Text;
 				Assert.StartsWith("Lat 047.503", coord);
 				Assert.Contains("Lon 008.501", coord);
@@ -198,24 +178,24 @@ namespace Jasta.Tests
 				Select(form, 4, 4);
 				FrmMap map = OpenMap(form);
 				MapImage pic = Pic(map);
-				GpsPoint p3 = Pt(form, 3);
+				GpsPoint p3 = App.Point(form, 3);
 				App.MouseClick(App.Get<CheckBox>(map, "checkMeassure"));
 				Assert.False(App.Get<CheckBox>(map, "checkFindPos").Checked);
-				Point a = At(pic, p3), b = At(pic, Pt(form, 4));
-				Xdo("mousemove " + ScreenAt(pic, a) + " mousedown 1 mousemove " + ScreenAt(pic, new Point(a.X + 5, a.Y - 5)) + " mousemove " + ScreenAt(pic, b));
+				Point a = At(pic, p3), b = At(pic, App.Point(form, 4));
+				App.Xdo("mousemove " + ScreenAt(pic, a) + " mousedown 1 mousemove " + ScreenAt(pic, new Point(a.X + 5, a.Y - 5)) + " mousemove " + ScreenAt(pic, b));
 				string text = TipText(pic);
-				Xdo("mouseup 1");
+				App.Xdo("mouseup 1");
 				Assert.EndsWith(" km", text);
 				Assert.InRange(double.Parse(text.Split(' ')[0]), 0.132, 0.136);
 
 				App.MouseClick(App.Get<CheckBox>(map, "checkFindPos"));
 				Assert.False(App.Get<CheckBox>(map, "checkMeassure").Checked);
-				Xdo("mousemove " + ScreenAt(pic, a));
+				App.Xdo("mousemove " + ScreenAt(pic, a));
 				Assert.Equal(p3.Time.ToString() + Environment.NewLine + "12.07 km/h", TipText(pic));
 				// The tip is shown, without the focus, with its lower left corner at the mouse.
 				Assert.Equal(new Point(Control.MousePosition.X, Control.MousePosition.Y - Tip(pic).Height), Tip(pic).Location);
 				Assert.Same(map, Form.ActiveForm);
-				Xdo("click 1");
+				App.Xdo("click 1");
 				Assert.Equal(new object[] { 3 }, new ArrayList(App.Get<ListView>(form, "lvPoint").SelectedIndices).ToArray());
 				Assert.Same(p3, map.Mark);
 				App.Close(form);
@@ -242,10 +222,10 @@ namespace Jasta.Tests
 					string file = Path.Combine(Path.GetTempPath(), "jasta-tests", "map-save.png");
 					Directory.CreateDirectory(Path.GetDirectoryName(file));
 					File.Delete(file);
-					App.When(f => { SaveFileDialog d = App.Get<object>(f, "owner") as SaveFileDialog; if (d == null) return false; App.Get<ComboBox>(d, "fileTypeComboBox").SelectedIndex = 2; App.Get<ComboBox>(d, "fileNameComboBox").Text = file; App.Get<Button>(d, "openSaveButton").PerformClick(); return true; });
+					App.AnswerFileDialog(file, 3);
 					App.Click(map, "Save...");
 					Panel panel = App.Get<Panel>(map, "panelMap");
-					Point scroll = panel.DisplayRectangle.Location, p0 = At(pic, Pt(form, 0)), p1 = At(pic, Pt(form, 1));
+					Point scroll = panel.DisplayRectangle.Location, p0 = At(pic, App.Point(form, 0)), p1 = At(pic, App.Point(form, 1));
 					p0.Offset(scroll); p1.Offset(scroll);
 					using (Bitmap saved = new Bitmap(file))
 					{
@@ -260,7 +240,7 @@ namespace Jasta.Tests
 					App.MouseClick(App.Get<CheckBox>(map, "chkMark"));
 					App.MouseClick(App.Get<CheckBox>(map, "chkWaypoint"));
 					Bitmap shot = Shot(pic);
-					p0 = At(pic, Pt(form, 0));
+					p0 = At(pic, App.Point(form, 0));
 					Assert.Equal(White, Rgb(shot, new Point(p0.X + 6, p0.Y)));
 					Assert.Equal(White, Rgb(shot, new Point(p0.X + 3, p0.Y - 12)));
 					App.Close(form);
@@ -300,7 +280,7 @@ namespace Jasta.Tests
 		[Fact]
 		public void OnlineMapOpensTheShownAreaAndATrackOutsideTheConfiguredMapAsksFirst()
 		{
-			App.Run(() => KeepSettingsFile(() =>
+			App.Run(() => App.KeepConfig(() =>
 			{
 				FrmMain form = Start();
 				FrmMap map = OpenMap(form);

@@ -36,24 +36,6 @@ namespace Jasta.Tests
 			return App.Get<T>(form, field);
 		}
 
-		/// <summary>
-		/// The next file dialog (Mono's own, a form inside the component) gets the file, of that type, and OK,
-		/// once it has been shown for ten ticks: clicked while it still fills its list, the open dialog hangs.
-		/// </summary>
-		static void AnswerFileDialog(string file, int filterIndex)
-		{
-			int ticks = 0;
-			App.When(f =>
-			{
-				System.Windows.Forms.FileDialog d = f.GetType().Name == "DialogForm" ? App.Get<CommonDialog>(f, "owner") as System.Windows.Forms.FileDialog : null;
-				if (d == null || ticks++ < 10) return false;
-				App.Get<ComboBox>(d, "fileTypeComboBox").SelectedIndex = filterIndex - 1;
-				App.Get<ComboBox>(d, "fileNameComboBox").Text = file;
-				App.Get<Button>(d, "openSaveButton").PerformClick();
-				return true;
-			});
-		}
-
 		/// <summary>Save writes the picture in each format of the filter (WMF left out).</summary>
 		static void SavesInEveryFormat(Form view)
 		{
@@ -64,7 +46,7 @@ namespace Jasta.Tests
 				string file = Path.Combine(Path.GetTempPath(), "jasta-tests", "view" + extensions[i]);
 				Directory.CreateDirectory(Path.GetDirectoryName(file));
 				File.Delete(file);
-				AnswerFileDialog(file, i + 1);
+				App.AnswerFileDialog(file, i + 1);
 				App.Click(view, "Save...");
 				using (Image saved = Image.FromFile(file))
 				{
@@ -180,7 +162,7 @@ namespace Jasta.Tests
 				string track = Path.Combine(dir, "tracks11.gpx");
 				File.Copy(App.Data("tracks11.gpx"), track);
 				FrmMain form = StartAllTracks(track);
-				Func<int, DateTime> time = i => ((GpsPoint)App.Get<System.Collections.ArrayList>(form, "arTrack")[i]).Time;
+				Func<int, DateTime> time = i => App.Point(form, i).Time;
 				// a.jpg (turned by EXIF) 5 s after the second point, b.jpg at the sixth point, sub/c.jpg 2 s after the first.
 				foreach (var p in new[] { Tuple.Create("a.jpg", "tagged.jpg", time(1).AddSeconds(5)), Tuple.Create("b.jpg", "plain.jpg", time(5)), Tuple.Create("sub/c.jpg", "plain.jpg", time(0).AddSeconds(2)) })
 				{
@@ -225,7 +207,7 @@ namespace Jasta.Tests
 				// A chosen file takes the point's time when the user says yes, and keeps its own on no.
 				foreach (DialogResult answer in new[] { DialogResult.No, DialogResult.Yes })
 				{
-					AnswerFileDialog(Path.Combine(dir, "sub", "c.jpg"), 1);
+					App.AnswerFileDialog(Path.Combine(dir, "sub", "c.jpg"), 1);
 					App.AnswerMessage(answer);
 					App.Click(view, App.Get<Button>(view, "btnImageFile").Text);
 					Assert.Equal(new[] { App.Text("ASK_SETFILETIME") }, App.Messages.ToArray());
