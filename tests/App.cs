@@ -112,6 +112,27 @@ namespace Jasta.Tests
 			return Restart(file);
 		}
 
+		/// <summary>
+		/// Runs FrmMain.Main with these command-line arguments, as the program starts; then puts back
+		/// the command line, the UI language and the error handler that Main set.
+		/// </summary>
+		public static void Main(params string[] args)
+		{
+			Registry.CurrentUser.DeleteSubKeyTree("Software\\Jasta", false);
+			Messages.Clear();
+			System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
+			List<string> argv = new List<string> { typeof(FrmMain).Assembly.Location };
+			argv.AddRange(args);
+			mono_runtime_set_main_args(argv.Count, argv.ToArray());
+			try { typeof(FrmMain).GetMethod("Main", Any).Invoke(null, null); }
+			finally
+			{
+				mono_runtime_set_main_args(1, new[] { argv[0] });
+				Thread.CurrentThread.CurrentUICulture = culture;
+				Application.ThreadException -= FrmMain.GlobalExceptionHandler;
+			}
+		}
+
 		public static FrmMain Restart(string file)
 		{
 			Messages.Clear();

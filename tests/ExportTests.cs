@@ -240,8 +240,15 @@ namespace Jasta.Tests
 				App.Pump(1000);
 				FileInfo file = printed();
 				string content = Encoding.ASCII.GetString(File.ReadAllBytes(file.FullName));
+				System.Diagnostics.Process text = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("pdftotext", "-layout \"" + file.FullName + "\" -") { UseShellExecute = false, RedirectStandardOutput = true });
+				string[] lines = text.StandardOutput.ReadToEnd().Split('\n');
 				file.Delete();
 				Assert.Equal(pages, System.Text.RegularExpressions.Regex.Matches(content, @"/Type\s*/Page[^s]").Count);
+				// Each page starts with the whole header, each header apart from the next; every row is printed once.
+				string header = string.Join(" +", List(form).Columns.Cast<ColumnHeader>().Where(c => c.Text.Length > 0).Select(c => System.Text.RegularExpressions.Regex.Escape(c.Text)));
+				Assert.Equal(pages, lines.Count(l => System.Text.RegularExpressions.Regex.IsMatch(l.Trim(), "^" + header + "$")));
+				Assert.Equal(Enumerable.Range(1, 150).Select(i => "1/" + i), lines.Select(l => l.Trim().Split(' ')[0]).Where(w => w.StartsWith("1/")));
+				Assert.Contains(lines, l => System.Text.RegularExpressions.Regex.IsMatch(l, @"^1/150 +00:02:29 +47\.014900 +8\.500000 +400\.00 +1\.6557 +40\.00 .* 000$"));
 				App.Close(form);
 			});
 		}
@@ -272,10 +279,13 @@ namespace Jasta.Tests
 			App.Run(() =>
 			{
 				FrmMain form = Start(0);
+				string folder = Environment.CurrentDirectory;
+				Environment.CurrentDirectory = Path.GetTempPath();
 				App.Click(form, "Help");
-				string help = App.Text("PATH_HELPFILE");
+				Environment.CurrentDirectory = folder;
+				string help = Path.Combine(Path.GetDirectoryName(typeof(FrmMain).Assembly.Location), App.Text("PATH_HELPFILE"));
 				Assert.Equal(new[] { help }, Opened());
-				Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(typeof(FrmMain).Assembly.Location), help)));
+				Assert.True(File.Exists(help));
 				App.Close(form);
 			});
 		}

@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using FileDialog = Shared.Forms.FileDialog;
 using Shared.Tools.AppError;
@@ -12,6 +15,19 @@ namespace Jasta.Tests
 		static ComboBox Tracks(FrmMain form) { return App.Get<ComboBox>(form, "cbTracks"); }
 
 		static string Status(FrmMain form, string panel) { return App.Get<StatusBarPanel>(form, panel).Text; }
+
+		/// <summary>Moves the start and end time by these seconds in their pickers, as a user does, and Refresh.</summary>
+		static void Narrow(FrmMain form, int start, int end)
+		{
+			foreach (var change in new[] { Tuple.Create("timePicker1", start), Tuple.Create("timePicker2", end) })
+			{
+				DateTimePicker picker = App.Get<DateTimePicker>(form, change.Item1);
+				picker.Focus();
+				picker.Value = picker.Value.AddSeconds(change.Item2);
+			}
+			App.Click(form, "Refresh");
+			App.Pump(100);
+		}
 
 		[Fact]
 		public void Gpx11FileOnTheCommandLineListsTheChosenTrack()
@@ -76,6 +92,104 @@ namespace Jasta.Tests
 		}
 
 		[Fact]
+		public void NmeaPointsAreNumberedOneByOneAndTheDateFilterKeepsTheFixAfterASkippedOne()
+		{
+			App.Run(() =>
+			{
+				FrmMain form = App.Start(App.Data("fixes5.nmea"));
+				Assert.Equal(new[] { "1/1", "1/2", "1/3", "1/4", "1/5" }, App.Rows(form).ConvertAll(r => r[0]).ToArray());
+				Narrow(form, 60, -60);
+				Assert.Equal(new[] { "1/2 47.501000", "1/3 47.502000", "1/4 47.503000" }, App.Rows(form).ConvertAll(r => r[0] + " " + r[2]).ToArray());
+				App.Close(form);
+			});
+		}
+
+		[Fact]
+		public void LangDeShowsTheMainWindowAndItsMessagesInGermanWithTheSameValues()
+		{
+			App.Run(() =>
+			{
+				string[] texts = null;
+				App.When(f =>
+				{
+					FrmMain main = f as FrmMain;
+					if (main == null || Status(main, "sbPanelTrip").EndsWith("-, -")) return false;
+					texts = new[] { App.Get<Button>(main, "btnFile").Text, App.Get<ListView>(main, "lvPoint").Columns[4].Text, Status(main, "sbPanelTrip") };
+					main.BeginInvoke(new Action(() => App.Call(main, "OpenFile", App.Data("gone.gpx"))));
+					return true;
+				});
+				App.AnswerMessage(DialogResult.OK);
+				App.When<FrmMain>(f => f.Close());
+				App.Main("-lang=de", App.Data("track10.gpx"));
+				Assert.Equal(new[] { "Öffnen...", "Höhe [m]", "Strecke: 0.1000 km, 6.00 km/h" }, texts);
+				Assert.Equal(new[] { "Die Datei ist nicht vorhanden." }, App.Messages.ToArray());
+			});
+		}
+
+		/// <summary>The processes of this build of the program.</summary>
+		static string[] Programs()
+		{
+			string exe = typeof(FrmMain).Assembly.Location;
+			return Directory.GetDirectories("/proc").Where(d =>
+			{
+				try { return File.ReadAllText(Path.Combine(d, "cmdline")).Contains(exe); }
+				catch (Exception) { return false; }
+			}).ToArray();
+		}
+
+		/// <summary>Runs xdotool until its search finds the window and the rest has run.</summary>
+		static bool Xdo(string args, int tries = 100)
+		{
+			for (int i = 0; i < tries; i++)
+			{
+				Process xdo = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardError = true });
+				xdo.WaitForExit();
+				Thread.Sleep(500);
+				if (xdo.ExitCode == 0) return true;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// In the program's window, Save into a folder that does not exist, typed in its save dialog; then
+		/// the error dialog's End, with Restart checked or not.
+		/// </summary>
+		static void SaveFailsAndEnds(bool restart)
+		{
+			do Xdo("search --onlyvisible --name ^Jasta$ windowactivate --sync mousemove --window %1 38 47 click 1");
+			while (!Xdo("search --onlyvisible --name \"^Save as$\" mousemove --window %1 200 266 click 1 type /nonexistent/x.gpx", 6));
+			Xdo("key Return");
+			Xdo("search --onlyvisible --name \" - Error$\" " + (restart ? "mousemove --window %1 20 316 click 1 " : "") + "mousemove --window %1 336 343 click 1");
+		}
+
+		static void WaitFor(Func<bool> until)
+		{
+			for (int i = 0; i < 300 && !until(); i++) Thread.Sleep(100);
+		}
+
+		[Fact]
+		public void TheErrorDialogEndsTheProgramOrRestartsIt()
+		{
+			Process program = Process.Start(new ProcessStartInfo("mono", "\"" + typeof(FrmMain).Assembly.Location + "\" \"" + App.Data("track10.gpx") + "\"") { UseShellExecute = false });
+			try
+			{
+				SaveFailsAndEnds(true);
+				Assert.True(program.WaitForExit(30000));
+				WaitFor(() => Programs().Length == 1);
+				Assert.Single(Programs());
+				Thread.Sleep(3000);
+
+				SaveFailsAndEnds(false);
+				WaitFor(() => Programs().Length == 0);
+				Assert.Empty(Programs());
+			}
+			finally
+			{
+				foreach (string dir in Programs()) Process.GetProcessById(int.Parse(Path.GetFileName(dir))).Kill();
+			}
+		}
+
+		[Fact]
 		public void RecentFilesSurviveARestartAndAGoneOneIsDropped()
 		{
 			App.Run(() =>
@@ -111,14 +225,7 @@ namespace Jasta.Tests
 				FrmMain form = App.Start(App.Data("tracks11.gpx"));
 				Tracks(form).SelectedIndex = 0;
 				App.Pump(100);
-				foreach (var change in new[] { Tuple.Create("timePicker1", 5), Tuple.Create("timePicker2", -15) })
-				{
-					DateTimePicker picker = App.Get<DateTimePicker>(form, change.Item1);
-					picker.Focus();
-					picker.Value = picker.Value.AddSeconds(change.Item2);
-				}
-				App.Click(form, "Refresh");
-				App.Pump(100);
+				Narrow(form, 5, -15);
 				Assert.Equal(new[] { "47.501000", "47.502000" }, App.Rows(form).ConvertAll(r => r[2]).ToArray());
 				App.Close(form);
 			});

@@ -170,6 +170,24 @@ namespace Jasta.Tests
 		}
 
 		[Fact]
+		public void SouthAndWestCoordinatesKeepTheirSignOnTheDegrees()
+		{
+			App.Run(() =>
+			{
+				FrmMain form = App.Start(App.Data("south.gpx"));
+				Select(form, 0, 0);
+				FrmMap map = OpenMap(form);
+				MapImage pic = Pic(map);
+				App.Xdo("mousemove " + ScreenAt(pic, At(pic, App.Point(form, 0))));
+				string coord = App.Get<StatusBarPanel>(map, "sbPanelCoord").Text;
+				Assert.StartsWith("Lat -033.419", coord);
+				Assert.Contains("Lon -070.643", coord);
+				Assert.EndsWith("-033° 25' 11\"  -070° 38' 38\"", coord);
+				App.Close(form);
+			});
+		}
+
+		[Fact]
 		public void MeasureShowsTheDistanceAndFindShowsAndSelectsTheTrackPoint()
 		{
 			App.Run(() =>

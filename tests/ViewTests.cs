@@ -92,6 +92,25 @@ namespace Jasta.Tests
 			});
 		}
 
+		/// <summary>Whether the polar picture shows text at the top of its rim, drawn there as the diagram draws its labels.</summary>
+		static bool DrawnAtRimTop(Bitmap copy, string text)
+		{
+			using (Bitmap expected = new Bitmap(copy.Width, copy.Height))
+			using (Graphics g = Graphics.FromImage(expected))
+			using (Font font = new Font("Times New Roman", 8))
+			{
+				g.Clear(Color.White);
+				SizeF size = g.MeasureString(text, font);
+				RectangleF at = new RectangleF(copy.Width / 2 - size.Width / 2, copy.Height / 2 - Math.Min(copy.Width, copy.Height) / 2, size.Width, size.Height);
+				g.DrawString(text, font, Brushes.DarkBlue, at);
+				// The rim's circle crosses the label's top rows.
+				for (int y = (int)at.Top + 3; y < at.Bottom; y++)
+					for (int x = (int)at.Left; x < at.Right; x++)
+						if (expected.GetPixel(x, y).ToArgb() != Color.White.ToArgb() && expected.GetPixel(x, y) != copy.GetPixel(x, y)) return false;
+				return true;
+			}
+		}
+
 		[Fact]
 		public void PolarShowsTopSpeedsAndTheSelectedSpeedWithTheWindSliderThatFollowsResizing()
 		{
@@ -115,6 +134,10 @@ namespace Jasta.Tests
 					slider.Value = w.Item1;
 					Assert.Equal(w.Item2, wind.Text);
 				}
+
+				// With the wind from 90° the top of the rim is the heading 270°.
+				slider.Value = 90;
+				Assert.True(DrawnAtRimTop(CopyToClipboard(polar), "270°"));
 
 				// Each compass label stays under its place on the slider (N, E, S, W, N at 0, 1/4, 1/2, 3/4, 1 of its width) and below it.
 				string[] names = { "lblN0", "lblE90", "lblS180", "lblW270", "lblN360" };

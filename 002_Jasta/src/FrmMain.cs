@@ -1346,13 +1346,12 @@ namespace Jasta
 						// points still take up a number.
 						if (gpsPt.Time < dtFilter1 || gpsPt.Time > dtFilter2)
 						{
-							continue;
+							// Not added; the line just read is still parsed below.
 						}
-
 						// With an interval set, gaps longer than the interval are filled with
 						// evenly spaced points. Gaps longer than 50 intervals are added as they
 						// are.
-						if (Settings.Intervall > 0 && this.lvPoint.Items.Count > 0)
+						else if (Settings.Intervall > 0 && this.lvPoint.Items.Count > 0)
 						{
 							GpsPoint gpsPtLast = this.arTrack[this.lvPoint.Items.Count - 1] as GpsPoint;
 							TimeSpan ts = gpsPt.Time - gpsPtLast.Time;
@@ -1361,7 +1360,6 @@ namespace Jasta
 								if (ts.TotalSeconds / Settings.Intervall > 50)
 								{
 									this.AddItem(gpsPt);
-									pointNr++;
 								}
 								else
 								{
@@ -1393,7 +1391,6 @@ namespace Jasta
 						else
 						{
 							this.AddItem(gpsPt);
-							pointNr++;
 						}
 					}
 
@@ -3205,7 +3202,7 @@ namespace Jasta
 		{
 			Cursor cursor = Cursor.Current;
 			Cursor.Current = Cursors.WaitCursor;
-			System.Windows.Forms.Help.ShowHelp(this, this.resStrings.GetString("PATH_HELPFILE"));
+			System.Windows.Forms.Help.ShowHelp(this, Path.Combine(Application.StartupPath, this.resStrings.GetString("PATH_HELPFILE")));
 			Cursor.Current = cursor;
 
 		}

@@ -381,18 +381,20 @@ namespace Jasta
 		{
 			// Format arguments are {0}/{1} decimal latitude/longitude, {2}-{4} latitude degrees,
 			// minutes and seconds, and {5}-{7} the same for longitude. 48.2575 gives 048, 15
-			// (0.2575*60 = 15.45) and 27 (927 % 60).
+			// (0.2575*60 = 15.45) and 27 (927 % 60). They come from the value's size, with south
+			// and west's minus sign on the degrees: -48.2575 gives -048, 15 and 27.
 			PointF gpsPt = pic.PointToGps(e.X, e.Y);
+			PointF size = new PointF(Math.Abs(gpsPt.X), Math.Abs(gpsPt.Y));
 			sbPanelCoord.Text = string.Format(
 				fmtStatusBarPanelCoord,
 				gpsPt.Y.ToString("000.00000"),
 				gpsPt.X.ToString("000.00000"),
-				Math.Floor(gpsPt.Y).ToString("000"), 
-				Math.Floor((gpsPt.Y-Math.Floor(gpsPt.Y))*60).ToString("00"), 
-				Math.Floor((gpsPt.Y-Math.Floor(gpsPt.Y))*3600%60).ToString("00"), 
-				Math.Floor(gpsPt.X).ToString("000"), 
-				Math.Floor((gpsPt.X-Math.Floor(gpsPt.X))*60).ToString("00"), 
-				Math.Floor((gpsPt.X-Math.Floor(gpsPt.X))*3600%60).ToString("00"));
+				(gpsPt.Y < 0 ? "-" : "") + Math.Floor(size.Y).ToString("000"), 
+				Math.Floor((size.Y-Math.Floor(size.Y))*60).ToString("00"), 
+				Math.Floor((size.Y-Math.Floor(size.Y))*3600%60).ToString("00"), 
+				(gpsPt.X < 0 ? "-" : "") + Math.Floor(size.X).ToString("000"), 
+				Math.Floor((size.X-Math.Floor(size.X))*60).ToString("00"), 
+				Math.Floor((size.X-Math.Floor(size.X))*3600%60).ToString("00"));
 
 		}
 		#endregion

@@ -537,37 +537,37 @@ namespace Jasta
 
 				// Each rim label shows the heading that sits at that screen angle once the display
 				// is rotated. Example: with Degree 270 the top label reads 90°.
-				sText = (((int)(this.Degree)-180) % 360).ToString("0")+"°";
+				sText = (((int)(this.Degree)+180) % 360).ToString("0")+"°";
 				sStrSize = g.MeasureString(sText, font);
 				rcDraw = new RectangleF(ptCenter.X - (sStrSize.Width / 2),ptCenter.Y - (iSide / 2),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.DarkBlue, rcDraw);
 				// The trailing space on the right-hand diagonal labels, and the leading space on
 				// the left-hand ones, keep the text clear of the circle edge.
-				sText = (((int)(45 + this.Degree)-180) % 360).ToString("0")+"° ";
+				sText = (((int)(45 + this.Degree)+180) % 360).ToString("0")+"° ";
 				sStrSize = g.MeasureString(sText, font);
 				rcDraw = new RectangleF((float)(ptCenter.X + radius45 * iSide / 2.0 - sStrSize.Width),(float)(ptCenter.Y - radius45 * iSide / 2.0),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.DarkBlue, rcDraw);
-				sText = (((int)(90 + this.Degree)-180) % 360).ToString("0")+"°";
+				sText = (((int)(90 + this.Degree)+180) % 360).ToString("0")+"°";
 				sStrSize = g.MeasureString(sText, font);
 				rcDraw = new RectangleF(ptCenter.X + (iSide/2) - sStrSize.Width,ptCenter.Y - (sStrSize.Height / 2),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.DarkBlue, rcDraw);
-				sText = (((int)(135 + this.Degree)-180) % 360).ToString("0")+"° ";
+				sText = (((int)(135 + this.Degree)+180) % 360).ToString("0")+"° ";
 				sStrSize = g.MeasureString(sText, font);
 				rcDraw = new RectangleF((float)(ptCenter.X + radius45 * iSide / 2.0 - sStrSize.Width),(float)(ptCenter.Y + radius45 * iSide / 2.0 - sStrSize.Height),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.DarkBlue, rcDraw);
-				sText = (((int)(180 + this.Degree)-180) % 360).ToString("0")+"°";
+				sText = (((int)(180 + this.Degree)+180) % 360).ToString("0")+"°";
 				sStrSize = g.MeasureString(sText, font);
 				rcDraw = new RectangleF(ptCenter.X - (sStrSize.Width / 2),ptCenter.Y + (iSide/2) - sStrSize.Height,sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.DarkBlue, rcDraw);
-				sText =" "+(((int)(225 + this.Degree)-180) % 360).ToString("0")+"°";
+				sText =" "+(((int)(225 + this.Degree)+180) % 360).ToString("0")+"°";
 				sStrSize = g.MeasureString(sText, font);
 				rcDraw = new RectangleF((float)(ptCenter.X - radius45 * iSide / 2.0),(float)(ptCenter.Y + radius45 * iSide / 2.0 - sStrSize.Height),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.DarkBlue, rcDraw);
-				sText = (((int)(270 + this.Degree)-180) % 360).ToString("0")+"°";
+				sText = (((int)(270 + this.Degree)+180) % 360).ToString("0")+"°";
 				sStrSize = g.MeasureString(sText, font);
 				rcDraw = new RectangleF(ptCenter.X - (iSide/2),ptCenter.Y - (sStrSize.Height / 2),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.DarkBlue, rcDraw);
-				sText =" "+(((int)(315 + this.Degree)-180) % 360).ToString("0")+"°";
+				sText =" "+(((int)(315 + this.Degree)+180) % 360).ToString("0")+"°";
 				sStrSize = g.MeasureString(sText, font);
 				rcDraw = new RectangleF((float)(ptCenter.X - radius45 * iSide / 2.0),(float)(ptCenter.Y - radius45 * iSide / 2.0),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.DarkBlue, rcDraw);

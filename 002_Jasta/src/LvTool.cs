@@ -139,20 +139,48 @@ namespace Shared.Tools.ListView
 		private void doc_PrintPage(object sender, PrintPageEventArgs e)
 		{
 			ColumnHeader[] columns = this.GetColumns();
-			Rectangle bounds = e.MarginBounds;
+			string[] header = this.GetHeader();
+			RectangleF bounds = e.MarginBounds;
+			Font font = this.listView.Font;
+			if (!((PrintDocument)sender).PrintController.IsPreview)
+			{
+				// This host's printer places text in points whatever the page unit, and enlarges a
+				// font given in points: the printed page is laid out in points (the margins are in
+				// 1/100 inch), with the font's size given in that unit.
+				e.Graphics.PageUnit = GraphicsUnit.Point;
+				bounds = new RectangleF(bounds.X * 0.72f, bounds.Y * 0.72f, bounds.Width * 0.72f, bounds.Height * 0.72f);
+				font = new Font(font.FontFamily, font.SizeInPoints, font.Style, GraphicsUnit.World);
+			}
 			float total = 0;
 			foreach (ColumnHeader ch in columns)
 			{
 				total += ch.Width;
 			}
-			float scale = total > 0 ? bounds.Width / total : 0;
-			using (Font bold = new Font(this.listView.Font, FontStyle.Bold))
-			using (StringFormat format = new StringFormat(StringFormatFlags.NoWrap))
+			using (Font bold = new Font(font, FontStyle.Bold))
+			using (StringFormat format = new StringFormat(StringFormatFlags.NoWrap | StringFormatFlags.NoClip))
 			{
+				// Each column gets the room its header and cells need, and a share of the rest of
+				// the page's width in proportion to its width in the list.
+				float[] widths = new float[columns.Length];
+				float free = bounds.Width;
+				for (int i = 0; i < columns.Length; i++)
+				{
+					widths[i] = e.Graphics.MeasureString(header[i], bold).Width;
+					foreach (string[] row in this.printRows)
+					{
+						widths[i] = Math.Max(widths[i], e.Graphics.MeasureString(row[i], font).Width);
+					}
+					widths[i] += 4;
+					free -= widths[i];
+				}
+				for (int i = 0; i < columns.Length; i++)
+				{
+					widths[i] += total > 0 ? Math.Max(free, 0) * columns[i].Width / total : 0;
+				}
 				format.Trimming = StringTrimming.EllipsisCharacter;
 				float height = bold.GetHeight(e.Graphics) + 2;
 				float y = bounds.Top;
-				this.PrintRow(e.Graphics, bold, format, columns, this.GetHeader(), bounds.Left, y, scale, height);
+				this.PrintRow(e.Graphics, bold, format, columns, widths, header, bounds.Left, y, height);
 				y += height;
 				e.Graphics.DrawLine(Pens.Black, bounds.Left, y, bounds.Right, y);
 				y += 2;
@@ -160,18 +188,22 @@ namespace Shared.Tools.ListView
 				int first = this.printIndex;
 				while (this.printIndex < this.printRows.Count && (y + height <= bounds.Bottom || this.printIndex == first))
 				{
-					this.PrintRow(e.Graphics, this.listView.Font, format, columns, this.printRows[this.printIndex++], bounds.Left, y, scale, height);
+					this.PrintRow(e.Graphics, font, format, columns, widths, this.printRows[this.printIndex++], bounds.Left, y, height);
 					y += height;
 				}
+			}
+			if (font != this.listView.Font)
+			{
+				font.Dispose();
 			}
 			e.HasMorePages = this.printIndex < this.printRows.Count;
 		}
 
-		private void PrintRow(Graphics g, Font font, StringFormat format, ColumnHeader[] columns, string[] cells, float x, float y, float scale, float height)
+		private void PrintRow(Graphics g, Font font, StringFormat format, ColumnHeader[] columns, float[] widths, string[] cells, float x, float y, float height)
 		{
 			for (int i = 0; i < columns.Length; i++)
 			{
-				float width = columns[i].Width * scale;
+				float width = widths[i];
 				format.Alignment = columns[i].TextAlign == HorizontalAlignment.Right ? StringAlignment.Far : columns[i].TextAlign == HorizontalAlignment.Center ? StringAlignment.Center : StringAlignment.Near;
 				g.DrawString(cells[i], font, Brushes.Black, new RectangleF(x + 2, y, width - 4, height), format);
 				x += width;

@@ -135,6 +135,9 @@ namespace Shared.Tools.AppError
 				{
 					Application.Exit();
 				}
+				// The message loop that Main runs may not see the quit while this dialog closes, so
+				// the process ends here.
+				Environment.Exit(0);
 			}
 		}
 
