@@ -19,6 +19,7 @@ namespace Shared.Tools.ListView
 		private LvExportProperties exportProperties = new LvExportProperties();
 		private List<string[]> printRows;
 		private int printIndex;
+		private float[] printWidths;
 
 		public LvTool(System.Windows.Forms.ListView listView)
 		{
@@ -134,6 +135,7 @@ namespace Shared.Tools.ListView
 		{
 			this.printRows = this.GetRows(this.exportProperties.SelectedRows);
 			this.printIndex = 0;
+			this.printWidths = null;
 		}
 
 		private void doc_PrintPage(object sender, PrintPageEventArgs e)
@@ -151,36 +153,40 @@ namespace Shared.Tools.ListView
 				bounds = new RectangleF(bounds.X * 0.72f, bounds.Y * 0.72f, bounds.Width * 0.72f, bounds.Height * 0.72f);
 				font = new Font(font.FontFamily, font.SizeInPoints, font.Style, GraphicsUnit.World);
 			}
-			float total = 0;
-			foreach (ColumnHeader ch in columns)
-			{
-				total += ch.Width;
-			}
 			using (Font bold = new Font(font, FontStyle.Bold))
 			using (StringFormat format = new StringFormat(StringFormatFlags.NoWrap | StringFormatFlags.NoClip))
 			{
-				// Each column gets the room its header and cells need, and a share of the rest of
-				// the page's width in proportion to its width in the list.
-				float[] widths = new float[columns.Length];
-				float free = bounds.Width;
-				for (int i = 0; i < columns.Length; i++)
+				if (this.printWidths == null)
 				{
-					widths[i] = e.Graphics.MeasureString(header[i], bold).Width;
-					foreach (string[] row in this.printRows)
+					// Measured once a print, on its first page: each column gets the room its
+					// header and cells need, and a share of the rest of the page's width in
+					// proportion to its width in the list.
+					float total = 0;
+					foreach (ColumnHeader ch in columns)
 					{
-						widths[i] = Math.Max(widths[i], e.Graphics.MeasureString(row[i], font).Width);
+						total += ch.Width;
 					}
-					widths[i] += 4;
-					free -= widths[i];
-				}
-				for (int i = 0; i < columns.Length; i++)
-				{
-					widths[i] += total > 0 ? Math.Max(free, 0) * columns[i].Width / total : 0;
+					this.printWidths = new float[columns.Length];
+					float free = bounds.Width;
+					for (int i = 0; i < columns.Length; i++)
+					{
+						this.printWidths[i] = e.Graphics.MeasureString(header[i], bold).Width;
+						foreach (string[] row in this.printRows)
+						{
+							this.printWidths[i] = Math.Max(this.printWidths[i], e.Graphics.MeasureString(row[i], font).Width);
+						}
+						this.printWidths[i] += 4;
+						free -= this.printWidths[i];
+					}
+					for (int i = 0; i < columns.Length; i++)
+					{
+						this.printWidths[i] += total > 0 ? Math.Max(free, 0) * columns[i].Width / total : 0;
+					}
 				}
 				format.Trimming = StringTrimming.EllipsisCharacter;
 				float height = bold.GetHeight(e.Graphics) + 2;
 				float y = bounds.Top;
-				this.PrintRow(e.Graphics, bold, format, columns, widths, header, bounds.Left, y, height);
+				this.PrintRow(e.Graphics, bold, format, columns, this.printWidths, header, bounds.Left, y, height);
 				y += height;
 				e.Graphics.DrawLine(Pens.Black, bounds.Left, y, bounds.Right, y);
 				y += 2;
@@ -188,7 +194,7 @@ namespace Shared.Tools.ListView
 				int first = this.printIndex;
 				while (this.printIndex < this.printRows.Count && (y + height <= bounds.Bottom || this.printIndex == first))
 				{
-					this.PrintRow(e.Graphics, font, format, columns, widths, this.printRows[this.printIndex++], bounds.Left, y, height);
+					this.PrintRow(e.Graphics, font, format, columns, this.printWidths, this.printRows[this.printIndex++], bounds.Left, y, height);
 					y += height;
 				}
 			}
