@@ -33,7 +33,7 @@ typedef struct {
 	double lo;
 	int monthn;
 	char day_week[4];
-	char datetime[25];
+	char datetime[26];
 	int dayofmonth;
 	int year;
 	int ht;

@@ -46,7 +46,7 @@ namespace Jasta.Tests
 		[Fact]
 		public void CalculatorTakesTheSelectionAndGivesDistanceSpeedAndDegrees()
 		{
-			App.Run(() =>
+			WithoutConfig(() =>
 			{
 				FrmMain form = Morning();
 				ListView list = App.Get<ListView>(form, "lvPoint");
@@ -76,6 +76,19 @@ namespace Jasta.Tests
 				// 0.002 degree north is 0.22224 km on the sphere, 40.003 km/h over the 20 s between the
 				// points; the heights count only when both are given (0.3 km apart: 0.37335 km).
 				Assert.Equal(new object[] { "47.5 8.5 47.502 8.5", "0.22223", "0.22224 40.003", "0.22224", "0.37335", "-012 45 00", "-12.76" }, seen.ToArray());
+
+				// With m/s chosen in the options, the labels and the values are in metres and m/s.
+				Options(form, d => Ctl<ComboBox>(d, "cbSpeed").SelectedIndex = (int)UnitsSpeed.MeterPerSecond);
+				list.Items[0].Selected = true;
+				list.Items[2].Selected = true;
+				seen.Clear();
+				App.When<FrmCalc>(d =>
+				{
+					seen.Add(Ctl<Label>(d, "lblDistance").Text + " " + Ctl<Label>(d, "lblSpeed").Text + " " + double.Parse(Ctl<TextBox>(d, "edtDist").Text).ToString("0.00") + " " + double.Parse(Ctl<TextBox>(d, "edtSpeed").Text).ToString("0.00"));
+					d.Close();
+				});
+				App.Click(form, "Calculator");
+				Assert.Equal(new object[] { "Distance [m] Speed [m/sec] 222.23 11.11" }, seen.ToArray());
 				App.Close(form);
 			});
 		}
@@ -155,13 +168,15 @@ namespace Jasta.Tests
 				Assert.Equal(new[] { "1/1", "1/2", "1/3", "2/1", "2/2" }, Column(form, 0));
 				Assert.Equal(System.Drawing.Color.Red, list.Items[4].ForeColor);
 				Assert.NotEqual(System.Drawing.Color.Red, list.Items[3].ForeColor);
+				// The speed-up from standing to 40 km/h, 0.11 g, is flagged too, with the point before it.
+				Assert.Equal(System.Drawing.Color.Red, list.Items[1].ForeColor);
 
 				Options(form, d => d.RemoveErrors = true);
-				Assert.Equal(new[] { "1/1", "1/2", "1/3" }, Column(form, 0));
+				Assert.Equal(new[] { "1/3" }, Column(form, 0));
 
 				string config = File.ReadAllText(App.ConfigFile);
 				Options(form, d => { d.Speed = UnitsSpeed.Knots; d.RemoveErrors = false; }, "Cancel");
-				Assert.Equal(new[] { "1/1", "1/2", "1/3" }, Column(form, 0));
+				Assert.Equal(new[] { "1/3" }, Column(form, 0));
 				Assert.Equal("Speed [km/h]", list.Columns[6].Text);
 				Assert.Equal(config, File.ReadAllText(App.ConfigFile));
 				App.Close(form);

@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using FileDialog = Shared.Forms.FileDialog;
 using Microsoft.Win32;
@@ -52,11 +54,33 @@ namespace Jasta.Tests
 		[Fact]
 		public void StartWritesTheDeviceToTheGpxFileAndTheProgramOpensIt()
 		{
-			WithDevice(App.Data("device.txt"), () =>
+			// The device answers once its memory is written to this pipe, so Start is clicked again while
+			// the download runs; the controls may be used only on their own thread.
+			string device = Target("device.fifo");
+			Process.Start("mkfifo", device).WaitForExit();
+			WithDevice(device, () =>
 			{
 				string gpx = Target("device.gpx");
 				FrmMain form = App.Start(App.Data("track10.gpx"));
-				OpenDownload(form, d => { d.Filename = gpx; App.Click(d, "Start"); });
+				Thread first = null, second = null;
+				Control.CheckForIllegalCrossThreadCalls = true;
+				try
+				{
+					OpenDownload(form, d =>
+					{
+						d.Filename = gpx;
+						App.Click(d, "Start");
+						first = App.Get<Thread>(d, "thread");
+						App.Click(d, "Start");
+						second = App.Get<Thread>(d, "thread");
+						Process.Start("sh", "-c 'cat \"$0\" > \"$1\"' '" + App.Data("device.txt") + "' '" + device + "'");
+					});
+				}
+				finally
+				{
+					Control.CheckForIllegalCrossThreadCalls = false;
+				}
+				Assert.Same(first, second);
 				Assert.Equal(new object[] { "Ride" }, new System.Collections.ArrayList(Tracks(form).Items).ToArray());
 				Assert.Equal(2, App.Get<System.Collections.ArrayList>(form, "arWaypoint").Count);
 				var rows = App.Rows(form);

@@ -30,7 +30,7 @@ namespace Jasta.Tests
 			Assert.Equal("Normal program", info.ExposureProg);
 			Assert.Equal("200", info.ISOSpeed);
 			Assert.Equal("50", info.FocalLength);
-			Assert.Equal("Flash fired", info.Flash);
+			Assert.Equal("Flash did not fire, compulsory flash mode", info.Flash);
 			Assert.Equal("Pattern", info.MeteringMode);
 			Assert.Equal(ImgOrientation.Right_top, info.Orientation);
 			Assert.Equal(64, info.ImageWidth);
@@ -62,7 +62,11 @@ namespace Jasta.Tests
 			Assert.Equal("2024:05:06 07:08:10\0", meta.DatePictureTaken.DisplayValue);
 			Assert.Equal("1/250", meta.ExposureTime.DisplayValue);
 			Assert.Equal("Multi-segment", meta.MeteringMode.DisplayValue);
-			Assert.Equal("Flash fired", meta.Flash.DisplayValue);
+			Assert.Equal("Flash did not fire, compulsory flash mode", meta.Flash.DisplayValue);
+			// Rationals: the F-number 14/5, the APEX shutter speed log2(250) and the compensation -2/3 EV.
+			Assert.Equal("F/2.8", meta.Fstop.DisplayValue);
+			Assert.Equal("1/250", meta.ShutterSpeed.DisplayValue);
+			Assert.Equal("-2/3", meta.ExposureCompensation.DisplayValue);
 			Assert.Equal("64", meta.ImageWidth.DisplayValue);
 
 			meta = exif.GetExifMetadata(Data("plain.jpg"));

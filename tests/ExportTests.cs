@@ -86,6 +86,19 @@ namespace Jasta.Tests
 				Assert.Equal(new object[] { "Morning", "Evening", "All tracks" }, App.Get<ComboBox>(form, "cbTracks").Items.Cast<object>().ToArray());
 				Assert.Equal(rows, App.Rows(form));
 				Assert.Equal(2, App.Get<System.Collections.ArrayList>(form, "arWaypoint").Count);
+
+				// A waypoint without a time is kept, with no question, and written again without one.
+				bool asked = false, opened = false;
+				App.When(f => { if (f is FrmMsgCancelSkipAll) { asked = true; App.Click(f, "Skip"); return true; } return opened; });
+				App.Call(form, "OpenFile", App.Data("waypoint.gpx"));
+				opened = true;
+				App.Pump(100);
+				Assert.False(asked);
+				Assert.Equal("Hut", ((GpsPoint)App.Get<System.Collections.ArrayList>(form, "arWaypoint")[0]).Name);
+				saved.Load(Save(form, 1, "waypoint.gpx"));
+				XmlElement wpt = (XmlElement)saved.GetElementsByTagName("wpt")[0];
+				Assert.Equal("Hut", wpt["name"].InnerText);
+				Assert.Null(wpt["time"]);
 				App.Close(form);
 			});
 		}

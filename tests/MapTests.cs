@@ -322,6 +322,12 @@ namespace Jasta.Tests
 				App.When<FrmOpenMapOpt>(d => { App.Find<RadioButton>(d, r => r.Name == "rbGoogleMaps").Checked = true; App.Click(d, "OK"); });
 				Assert.StartsWith(Url, Opened(() => App.MouseClick(chkMap)));
 				Assert.False(chkMap.Checked);
+
+				// A map whose west edge cuts the track asks as well.
+				SetMapInOptions(form, App.Temp("cut.png", "map.png"), new PointF(8.501f, 47.6f), new PointF(9.2f, 47.4f));
+				App.When<FrmOpenMapOpt>(d => App.Click(d, "Cancel"));
+				App.MouseClick(chkMap);
+				Assert.False(chkMap.Checked);
 				App.Close(form);
 			}));
 		}

@@ -36,11 +36,11 @@ namespace Jasta.Tests
 			return App.Get<T>(form, field);
 		}
 
-		/// <summary>Save writes the picture in each format of the filter (WMF left out).</summary>
-		static void SavesInEveryFormat(Form view)
+		/// <summary>Save writes the picture, of that size, in each format of the filter.</summary>
+		static void SavesInEveryFormat(Form view, Size size)
 		{
-			ImageFormat[] formats = { ImageFormat.Jpeg, ImageFormat.Gif, ImageFormat.Png, ImageFormat.Bmp, ImageFormat.Tiff };
-			string[] extensions = { ".jpg", ".gif", ".png", ".bmp", ".tiff" };
+			ImageFormat[] formats = { ImageFormat.Jpeg, ImageFormat.Gif, ImageFormat.Png, ImageFormat.Bmp, ImageFormat.Tiff, ImageFormat.Wmf };
+			string[] extensions = { ".jpg", ".gif", ".png", ".bmp", ".tiff", ".wmf" };
 			for (int i = 0; i < formats.Length; i++)
 			{
 				string file = Path.Combine(Path.GetTempPath(), "jasta-tests", "view" + extensions[i]);
@@ -51,6 +51,7 @@ namespace Jasta.Tests
 				using (Image saved = Image.FromFile(file))
 				{
 					Assert.Equal(formats[i].Guid, saved.RawFormat.Guid);
+					Assert.Equal(size, saved.Size);
 				}
 				File.Delete(file);
 			}
@@ -87,7 +88,7 @@ namespace Jasta.Tests
 				Assert.Equal(Color.Red.ToArgb(), copy.GetPixel(150, 190).ToArgb());
 				Assert.Equal(Color.Blue.ToArgb(), copy.GetPixel(170, 190).ToArgb());
 
-				SavesInEveryFormat(profile);
+				SavesInEveryFormat(profile, new Size(1000, 200));
 				App.Close(form);
 			});
 		}
@@ -153,7 +154,12 @@ namespace Jasta.Tests
 					Assert.Equal(gap[i], below(i));
 				}
 
-				SavesInEveryFormat(polar);
+				SavesInEveryFormat(polar, App.Get<PictureBox>(polar, "pictureBoxPolar").Size);
+				App.Close(form);
+
+				// Headings of 10 and 350 average to north, so the wind is taken from the south.
+				form = App.Start(App.Data("north.gpx"));
+				Assert.Equal("180° S", App.Get<Label>(Open<FrmPolar>(form, "chkPolar", "frmPolar"), "lblWind2").Text);
 				App.Close(form);
 			});
 		}
@@ -238,6 +244,15 @@ namespace Jasta.Tests
 					Assert.Equal(answer == DialogResult.Yes ? time(0) : time(0).AddSeconds(2), File.GetLastWriteTime(Path.Combine(dir, "sub", "c.jpg")));
 					Assert.Equal(File.GetLastWriteTime(Path.Combine(dir, "sub", "c.jpg")).ToString(), App.Get<Label>(view, "lblImgTime").Text);
 					Assert.Equal("/c.jpg top", Shown(view));
+				}
+
+				// One from a folder of a shorter path shows its whole path; a file that holds no picture shows none.
+				foreach (var chosen in new[] { Tuple.Create(App.Temp("outside.jpg", "plain.jpg"), 1, "top"), Tuple.Create(App.Temp("notes.txt", "notrack.txt"), 3, "none") })
+				{
+					App.AnswerFileDialog(chosen.Item1, chosen.Item2);
+					App.AnswerMessage(DialogResult.No);
+					App.Click(view, App.Get<Button>(view, "btnImageFile").Text);
+					Assert.Equal(chosen.Item1 + " " + chosen.Item3, Shown(view));
 				}
 				App.Close(form);
 				Directory.Delete(dir, true);

@@ -36,12 +36,13 @@ namespace Shared.Tools.Exif {
 		}
 
 		/// <summary>
-		/// The Image opened here is kept in a field and never disposed by this class, so the file
-		/// stays locked for as long as the object lives.
+		/// The Image opened here is disposed once its properties are read, so the file is not
+		/// kept open.
 		/// </summary>
 		public ExifInfo(string filename) {
 			image = Image.FromFile(filename);
 			LoadProperties();
+			image.Dispose();
 		}
 		/// <summary>
 		/// Each tag is read in its own try block, so one missing or malformed tag never stops the

@@ -38,8 +38,7 @@ namespace Shared.Tools.Exif
 
         public Metadata GetExifMetadata(String PhotoName)
         {
-            // The file is opened and never disposed, so it stays locked until the Image is
-            // finalized.
+            // The file stays open until the Image is disposed, at the end.
             Image bmap = Image.FromFile(PhotoName);
             int[] iProp = bmap.PropertyIdList;
             PropertyItem[] propList = new PropertyItem[iProp.Length];
@@ -115,26 +114,23 @@ namespace Shared.Tools.Exif
                         metadata.Fstop.RawValueAsString = BitConverter.ToString(bmap.GetPropertyItem(iExifKey).Value);
                         Int32 n1 = BitConverter.ToInt32(bmap.GetPropertyItem(iExifKey).Value,0);
                         Int32 n2 = BitConverter.ToInt32(bmap.GetPropertyItem(iExifKey).Value,4);
-                        // This is integer division, so the fraction is truncated: 28/10 shows as
-                        // "F/2". A zero denominator throws, and the catch below leaves the display
-                        // value empty.
-                        metadata.Fstop.DisplayValue = "F/" + (n1/n2).ToString();
+                        // Decimal division keeps the fraction: 28/10 shows as "F/2.8". A zero
+                        // denominator throws, and the catch below leaves the display value empty.
+                        metadata.Fstop.DisplayValue = "F/" + ((decimal)n1/n2).ToString();
                     }
                     if (bmap.GetPropertyItem(iExifKey).Id.ToString("x") == "9201")
                     {
                         metadata.ShutterSpeed.RawValueAsString = BitConverter.ToString(bmap.GetPropertyItem(iExifKey).Value);
-                        string sString = BitConverter.ToString(bmap.GetPropertyItem(iExifKey).Value);
-                        // This takes the first two hex digits of the dashed byte dump, which is
-                        // the first raw byte in hex, not a decimal number.
-                        string sString2 = sString.Substring(0,2);
-                        metadata.ShutterSpeed.DisplayValue = "1/" + sString2;
+                        // A signed rational APEX value Tv: the exposure is 1/2^Tv seconds, so 8 shows
+                        // as "1/256" and -1 as "2" seconds.
+                        double tv = (double)BitConverter.ToInt32(bmap.GetPropertyItem(iExifKey).Value, 0) / BitConverter.ToInt32(bmap.GetPropertyItem(iExifKey).Value, 4);
+                        metadata.ShutterSpeed.DisplayValue = tv > 0 ? "1/" + Math.Round(Math.Pow(2, tv)).ToString() : Math.Round(Math.Pow(2, -tv), 1).ToString();
                     }
                     if (bmap.GetPropertyItem(iExifKey).Id.ToString("x") == "9204")
                     {
                         metadata.ExposureCompensation.RawValueAsString = BitConverter.ToString(bmap.GetPropertyItem(iExifKey).Value);
-                        string sString = BitConverter.ToString(bmap.GetPropertyItem(iExifKey).Value);
-                        string sString2 = sString.Substring(0,1);
-                        metadata.ExposureCompensation.DisplayValue = sString2 + " (Needs work to confirm accuracy)";
+                        // A signed rational in EV, shown reduced, such as "-2/3".
+                        metadata.ExposureCompensation.DisplayValue = new Fraction(BitConverter.ToInt32(bmap.GetPropertyItem(iExifKey).Value, 0), BitConverter.ToInt32(bmap.GetPropertyItem(iExifKey).Value, 4)).ToString();
                     }
                 }
                 catch (Exception)
@@ -149,6 +145,7 @@ namespace Shared.Tools.Exif
             metadata.YResolution.DisplayValue = bmap.VerticalResolution.ToString();
             metadata.ImageHeight.DisplayValue = bmap.Height.ToString();
             metadata.ImageWidth.DisplayValue = bmap.Width.ToString();
+            bmap.Dispose();
 
 			return metadata;
         }
@@ -185,6 +182,15 @@ namespace Shared.Tools.Exif
                 if (Value == "1") RV = "Flash fired";
                 if (Value == "5") RV = "Flash fired but strobe return light not detected";
                 if (Value == "7") RV = "Flash fired and strobe return light detected";
+                if (Value == "9") RV = "Flash fired, compulsory flash mode";
+                if (Value == "13") RV = "Flash fired, compulsory flash mode, return light not detected";
+                if (Value == "15") RV = "Flash fired, compulsory flash mode, return light detected";
+                if (Value == "16") RV = "Flash did not fire, compulsory flash mode";
+                if (Value == "24") RV = "Flash did not fire, auto mode";
+                if (Value == "25") RV = "Flash fired, auto mode";
+                if (Value == "29") RV = "Flash fired, auto mode, return light not detected";
+                if (Value == "31") RV = "Flash fired, auto mode, return light detected";
+                if (Value == "32") RV = "No flash function";
             }
             return RV;
         }

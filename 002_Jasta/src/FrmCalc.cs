@@ -66,7 +66,7 @@ namespace Jasta
 			edtLon2.Text = g2.ToString();
 			time1.Value = dt1;
 			time2.Value = dt2;
-			// The suffixes use the field defaults, since SetUnits can only run after construction.
+			// The suffixes use the field defaults until SetUnits puts in the units it is given.
 			lblHeight1.Text += " [" + JastaSettings.ToString(unitLength) + "]";
 			lblHeight2.Text += " [" + JastaSettings.ToString(unitLength) + "]";
 			lblDistance.Text += " [" + JastaSettings.ToString(unitLength) + "]";
@@ -78,13 +78,19 @@ namespace Jasta
 		}
 
 		/// <summary>
-		/// Does not recalculate; the next Calculate picks up the new units.
+		/// Puts the new units into the label suffixes and calculates again in them.
 		/// </summary>
 		public void SetUnits(UnitsLength unitLength, UnitsTime unitTime, UnitsSpeed unitSpeed)
 		{
+			string oldLength = " [" + JastaSettings.ToString(this.unitLength) + "]", newLength = " [" + JastaSettings.ToString(unitLength) + "]";
+			lblHeight1.Text = lblHeight1.Text.Replace(oldLength, newLength);
+			lblHeight2.Text = lblHeight2.Text.Replace(oldLength, newLength);
+			lblDistance.Text = lblDistance.Text.Replace(oldLength, newLength);
+			lblSpeed.Text = lblSpeed.Text.Replace(" [" + JastaSettings.ToString(this.unitSpeed) + "]", " [" + JastaSettings.ToString(unitSpeed) + "]");
 			this.unitLength = unitLength;
 			this.unitTime = unitTime;
 			this.unitSpeed = unitSpeed;
+			Calculate();
 		}
 
 		/// <summary>
@@ -627,6 +633,9 @@ namespace Jasta
 				case UnitsLength.Meter :
 					ds = 111120 * ds;
 					break;
+				case UnitsLength.Feet :
+					ds = 111120 / 0.3048 * ds;
+					break;
 			}
 			return ds;
 		}
@@ -689,6 +698,9 @@ namespace Jasta
 					ds /= 1000.0;
 					break;
 				case UnitsLength.Meter :
+					break;
+				case UnitsLength.Feet :
+					ds /= 0.3048;
 					break;
 			}
 			return ds;
@@ -824,6 +836,7 @@ namespace Jasta
 			}
 			try
 			{
+				errorProvider.SetError(edtConvGeoDeg, "");
 				errorProvider.SetError(edtConvGeoMin, "");
 				errorProvider.SetError(edtConvGeoSec, "");
 				double p = edtConvDec.Text.Trim().Length == 0 ? 0 : double.Parse(edtConvDec.Text.Trim());

@@ -92,9 +92,16 @@ public class FrmGPSDownload : System.Windows.Forms.Form
         public void Run()
         {
             System.Resources.ResourceManager resManager = new System.Resources.ResourceManager(this.GetType().Namespace + ".strings", System.Reflection.Assembly.GetExecutingAssembly());
-            tbStderr.Text = tbStderr.Text + resManager.GetString("MSG_CONNECTGPS") + Environment.NewLine;
-            tbStderr.SelectionStart = tbStderr.Text.Length + 1;
-            FrmGPSDownload.g7to_i(this.nComPort, this.bWaypoints, this.bTracks, this.bRoutes, this.tbStdout.Handle, this.tbStderr.Handle);
+            IntPtr hWndStdout = IntPtr.Zero, hWndStderr = IntPtr.Zero;
+            // The text boxes belong to the UI thread, so they are written and their handles read there.
+            frmParent.Invoke((MethodInvoker)delegate
+            {
+                tbStderr.Text = tbStderr.Text + resManager.GetString("MSG_CONNECTGPS") + Environment.NewLine;
+                tbStderr.SelectionStart = tbStderr.Text.Length + 1;
+                hWndStdout = this.tbStdout.Handle;
+                hWndStderr = this.tbStderr.Handle;
+            });
+            FrmGPSDownload.g7to_i(this.nComPort, this.bWaypoints, this.bTracks, this.bRoutes, hWndStdout, hWndStderr);
             // A zero timeout polls the stop event without blocking. eventStopped is set only if a
             // stop was asked for before the native call returned.
             if (eventStop.WaitOne(0, true))
@@ -162,6 +169,7 @@ public class FrmGPSDownload : System.Windows.Forms.Form
             {
                 Filename = Filename.Replace(defaultDirectory, s);
             }
+            rkJgps.Close();
         }
         base.OnLoad(e);
     }
@@ -203,11 +211,16 @@ public class FrmGPSDownload : System.Windows.Forms.Form
     {
         eventStopThread.Reset();
         eventThreadStopped.Reset();
-        G7ToProcess gTo = new G7ToProcess(eventStopThread, eventThreadStopped,
-            this.Port, this.chkWaypoints.Checked, this.chkTracks.Checked, this.chkRoutes.Checked,
-            this, edtStdout, edtStderr);
-        // The busy cursor stays until ThreadFinished sets it back to Default.
-        this.Cursor = Cursors.AppStarting;
+        G7ToProcess gTo = null;
+        // The settings are read, and the cursor set, on the UI thread that owns the controls.
+        this.Invoke((MethodInvoker)delegate
+        {
+            gTo = new G7ToProcess(eventStopThread, eventThreadStopped,
+                this.Port, this.chkWaypoints.Checked, this.chkTracks.Checked, this.chkRoutes.Checked,
+                this, edtStdout, edtStderr);
+            // The busy cursor stays until ThreadFinished sets it back to Default.
+            this.Cursor = Cursors.AppStarting;
+        });
         gTo.Run();
     }
 
@@ -393,7 +406,7 @@ public class FrmGPSDownload : System.Windows.Forms.Form
         public int monthn;                /* 60      60       20     Numeric Month */
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 4)]
         public string day_week;           /* 64      64       24     Day of Week */
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 25)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 26)]
         public string datetime;           /* 68      68       28     String form of full date and time */
         [MarshalAs(UnmanagedType.I4)]
         public int dayofmonth;            /* 94      94       54     Integer day of month */
@@ -575,6 +588,11 @@ public class FrmGPSDownload : System.Windows.Forms.Form
     {
         System.Resources.ResourceManager resManager = new System.Resources.ResourceManager(this.GetType().Namespace + ".strings", System.Reflection.Assembly.GetExecutingAssembly());
 
+        // A second download is refused while one runs without error.
+        if (CheckThread(true))
+        {
+            return;
+        }
         // An empty name is refused before anything is written.
         if (Filename == string.Empty)
         {
@@ -603,6 +621,7 @@ public class FrmGPSDownload : System.Windows.Forms.Form
             rk.SetValue("COMPort", Port.ToString());
             System.IO.FileInfo fi = new System.IO.FileInfo(Filename);
             rk.SetValue("SaveDir", fi.DirectoryName);
+            rk.Close();
         }
         if (!expanded)
         {

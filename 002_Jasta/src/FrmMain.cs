@@ -1429,7 +1429,7 @@ namespace Jasta
 				double latitude = double.Parse(aLat.Value.ToString(), NumberStyles.Number, nfi);
 				double lonitude = double.Parse(aLon.Value.ToString(), NumberStyles.Number, nfi);
 				double altitude = (eHeight != null && eHeight.InnerText.Trim().Length > 0) ? double.Parse(eHeight.InnerText, NumberStyles.Number, nfi) : 0;
-				return new GpsPoint(latitude, lonitude, altitude, DateTime.Parse(eTime.InnerText));
+				return new GpsPoint(latitude, lonitude, altitude, eTime != null ? DateTime.Parse(eTime.InnerText) : DateTime.MinValue);
 			}
 			catch (Exception ex)
 			{
@@ -2044,7 +2044,7 @@ namespace Jasta
 
 				gpsPt.DeltaS = distance;
 				gpsPt.DeltaSHorz = distanceHorz;
-				gpsPt.DeltaV = gpsPt.Speed - gpsPtPrev.Speed;
+				gpsPt.DeltaV = speed - gpsPtPrev.Speed;
 				gpsPt.DeltaT = new TimeSpan(gpsPt.Time.Ticks - gpsPtPrev.Time.Ticks);
 				gpsPt.DeltaAlt = gpsPt.Altitude - gpsPtPrev.Altitude;
 			}
@@ -2109,19 +2109,19 @@ namespace Jasta
 			{
 				this.gpxFileInfo.MaxSpeed = speed;
 			}
-			if (gpsPt.Latitude > this.gpxFileInfo.MinLatitude)
+			if (gpsPt.Latitude < this.gpxFileInfo.MinLatitude)
 			{
 				this.gpxFileInfo.MinLatitude = gpsPt.Latitude;
 			}
-			if (gpsPt.Latitude < this.gpxFileInfo.MaxLatitude)
+			if (gpsPt.Latitude > this.gpxFileInfo.MaxLatitude)
 			{
 				this.gpxFileInfo.MaxLatitude = gpsPt.Latitude;
 			}
-			if (gpsPt.Lonitude > this.gpxFileInfo.MinLonitude)
+			if (gpsPt.Lonitude < this.gpxFileInfo.MinLonitude)
 			{
 				this.gpxFileInfo.MinLonitude = gpsPt.Lonitude;
 			}
-			if (gpsPt.Lonitude < this.gpxFileInfo.MaxLonitude)
+			if (gpsPt.Lonitude > this.gpxFileInfo.MaxLonitude)
 			{
 				this.gpxFileInfo.MaxLonitude = gpsPt.Lonitude;
 			}
@@ -2592,22 +2592,22 @@ namespace Jasta
 		}
 
 		/// <summary>
-		/// Corner for the empty map, pulled inward by 5 % of the coordinate span on each axis; for
+		/// Corner for the empty map, pushed outward by 5 % of the coordinate span on each axis; for
 		/// example a span of 2° gives a margin of 0.1°.
 		/// </summary>
 		private PointF EmptyMapTopLeft()
 		{
 			return new PointF(
-				float.Parse((gpxFileInfo.MaxLonitude - System.Math.Abs(gpxFileInfo.MaxLonitude - gpxFileInfo.MinLonitude)/100*5).ToString()), 
-				float.Parse((gpxFileInfo.MinLatitude + System.Math.Abs(gpxFileInfo.MaxLatitude - gpxFileInfo.MinLatitude)/100*5).ToString()));
+				float.Parse((gpxFileInfo.MinLonitude - System.Math.Abs(gpxFileInfo.MaxLonitude - gpxFileInfo.MinLonitude)/100*5).ToString()), 
+				float.Parse((gpxFileInfo.MaxLatitude + System.Math.Abs(gpxFileInfo.MaxLatitude - gpxFileInfo.MinLatitude)/100*5).ToString()));
 
 		}
 
 		private PointF EmptyMapBottomRight()
 		{
 			return new PointF(
-				float.Parse((gpxFileInfo.MinLonitude + System.Math.Abs(gpxFileInfo.MaxLonitude - gpxFileInfo.MinLonitude)/100*5).ToString()), 
-				float.Parse((gpxFileInfo.MaxLatitude - System.Math.Abs(gpxFileInfo.MaxLatitude - gpxFileInfo.MinLatitude)/100*5).ToString()));
+				float.Parse((gpxFileInfo.MaxLonitude + System.Math.Abs(gpxFileInfo.MaxLonitude - gpxFileInfo.MinLonitude)/100*5).ToString()), 
+				float.Parse((gpxFileInfo.MinLatitude - System.Math.Abs(gpxFileInfo.MaxLatitude - gpxFileInfo.MinLatitude)/100*5).ToString()));
 		}
 
 		/// <summary>
@@ -2948,8 +2948,10 @@ namespace Jasta
 			xmlWriter.WriteAttributeString("lat", gpsPoint.Latitude.ToString().Replace(",", "."));
 			xmlWriter.WriteAttributeString("lon", gpsPoint.Lonitude.ToString().Replace(",", "."));
 			xmlWriter.WriteElementString("ele", gpsPoint.Altitude.ToString().Replace(",", "."));
-			// Times are written as UTC with a "Z" suffix, to whole seconds.
-			xmlWriter.WriteElementString("time", gpsPoint.Time.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"));
+			// Times are written as UTC with a "Z" suffix, to whole seconds; a waypoint read without
+			// a time is written without one.
+			if (gpsPoint.Time != DateTime.MinValue)
+				xmlWriter.WriteElementString("time", gpsPoint.Time.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"));
 			xmlWriter.WriteElementString("name", gpsPoint.Name);
 			if (gpsPoint.Sym.Length>0)
 			{
@@ -2973,6 +2975,54 @@ namespace Jasta
 			xmlWriter.Flush();
 			xmlWriter.Close();
 		}
+
+		/// <summary>
+		/// Writes the picture as a placeable Windows metafile (96 units an inch) that holds it as one
+		/// 24-bit StretchDIB record; GDI+ has no WMF encoder, and saving with ImageFormat.Wmf writes PNG.
+		/// </summary>
+		public static void SaveWmf(Bitmap bitmap, string fileName)
+		{
+			int stride = (bitmap.Width * 3 + 3) & ~3;
+			byte[] bits = new byte[stride * bitmap.Height];
+			System.Drawing.Imaging.BitmapData data = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+			// A DIB holds its rows from the bottom up.
+			for (int y = 0; y < bitmap.Height; y++)
+			{
+				Marshal.Copy(new IntPtr(data.Scan0.ToInt64() + (long)data.Stride * (bitmap.Height - 1 - y)), bits, y * stride, bitmap.Width * 3);
+			}
+			bitmap.UnlockBits(data);
+			// Record sizes are in 16-bit words: the StretchDIB record has 14 words before its
+			// 40-byte BITMAPINFOHEADER and the bits.
+			int stretchDib = 14 + (40 + bits.Length) / 2;
+			using (BinaryWriter writer = new BinaryWriter(File.Create(fileName)))
+			{
+				ushort[] placeable = { 0xCDD7, 0x9AC6, 0, 0, 0, (ushort)bitmap.Width, (ushort)bitmap.Height, 96, 0, 0 };
+				ushort checksum = 0;
+				foreach (ushort word in placeable)
+				{
+					writer.Write(word);
+					checksum ^= word;
+				}
+				writer.Write(checksum);
+				// Header: memory metafile, 9 words, version 3.0, size, no objects, largest record, 0.
+				writer.Write((short)1); writer.Write((short)9); writer.Write((short)0x300);
+				writer.Write(9 + 5 + 5 + stretchDib + 3); writer.Write((short)0); writer.Write(stretchDib); writer.Write((short)0);
+				// SetWindowOrg 0,0 and SetWindowExt to the picture's size (y before x).
+				writer.Write(5); writer.Write((short)0x20B); writer.Write((short)0); writer.Write((short)0);
+				writer.Write(5); writer.Write((short)0x20C); writer.Write((short)bitmap.Height); writer.Write((short)bitmap.Width);
+				// StretchDIB with SRCCOPY and RGB colours: source height, width, y, x, then the same for the destination.
+				writer.Write(stretchDib); writer.Write((short)0xF43); writer.Write(0xCC0020); writer.Write((short)0);
+				foreach (int value in new int[] { bitmap.Height, bitmap.Width, 0, 0, bitmap.Height, bitmap.Width, 0, 0 })
+				{
+					writer.Write((short)value);
+				}
+				writer.Write(40); writer.Write(bitmap.Width); writer.Write(bitmap.Height); writer.Write((short)1); writer.Write((short)24);
+				writer.Write(0); writer.Write(bits.Length); writer.Write(0); writer.Write(0); writer.Write(0); writer.Write(0);
+				writer.Write(bits);
+				// End of file record.
+				writer.Write(3); writer.Write((short)0);
+			}
+		}
 		/// <summary>
 		/// Writes waypoints and the listed track points. When only selected rows are exported, a
 		/// new trk or trkseg is opened whenever the track or segment number changes.
@@ -2983,10 +3033,10 @@ namespace Jasta
 
 			// Bounds
 			xmlWriter.WriteStartElement("bounds");
-			xmlWriter.WriteAttributeString("maxlat", gpxFileInfo.MinLatitude.ToString().Replace(",", "."));
-			xmlWriter.WriteAttributeString("minlon", gpxFileInfo.MaxLonitude.ToString().Replace(",", "."));
-			xmlWriter.WriteAttributeString("minlat", gpxFileInfo.MaxLatitude.ToString().Replace(",", "."));
-			xmlWriter.WriteAttributeString("maxlon", gpxFileInfo.MinLonitude.ToString().Replace(",", "."));
+			xmlWriter.WriteAttributeString("maxlat", gpxFileInfo.MaxLatitude.ToString().Replace(",", "."));
+			xmlWriter.WriteAttributeString("minlon", gpxFileInfo.MinLonitude.ToString().Replace(",", "."));
+			xmlWriter.WriteAttributeString("minlat", gpxFileInfo.MinLatitude.ToString().Replace(",", "."));
+			xmlWriter.WriteAttributeString("maxlon", gpxFileInfo.MaxLonitude.ToString().Replace(",", "."));
 			xmlWriter.WriteEndElement();
 
 			//waypoints
@@ -3116,9 +3166,12 @@ namespace Jasta
 					GpsPoint gpsPoint = this.arWaypoint[i] as GpsPoint;
 					xmlWriter.WriteStartElement("Placemark");
 					xmlWriter.WriteAttributeString("name", gpsPoint.Name);
-					xmlWriter.WriteStartElement("TimeInstant");
-					xmlWriter.WriteAttributeString("timePosition", gpsPoint.Time.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"));
-					xmlWriter.WriteEndElement();
+					if (gpsPoint.Time != DateTime.MinValue)
+					{
+						xmlWriter.WriteStartElement("TimeInstant");
+						xmlWriter.WriteAttributeString("timePosition", gpsPoint.Time.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"));
+						xmlWriter.WriteEndElement();
+					}
 					xmlWriter.WriteElementString("styleUrl", "#waypoint");
 					xmlWriter.WriteStartElement("Point");
 					// KML coordinates are in the order longitude, latitude, altitude.

@@ -546,20 +546,24 @@ namespace Jasta
 				gphScroll.DrawImage(pic.Image, new Rectangle(0, 0, bmpImg.Width, bmpImg.Height), 
 					-panelMap.DisplayRectangle.X, -panelMap.DisplayRectangle.Y,
 					bmpImg.Width, bmpImg.Height, GraphicsUnit.Pixel);
-				pic.PaintTrack(System.Drawing.Graphics.FromImage(bmpImg), 
+				pic.PaintTrack(gphScroll, 
 					new Point(panelMap.DisplayRectangle.X, panelMap.DisplayRectangle.Y));
 				// Overlays follow the on-screen check boxes, so the file matches what is shown.
 				if (chkMark.Checked)
 				{
-					pic.PaintMark(System.Drawing.Graphics.FromImage(bmpImg),
+					pic.PaintMark(gphScroll,
 						new Point(panelMap.DisplayRectangle.X, panelMap.DisplayRectangle.Y));
 				}
 				if (chkWaypoint.Checked)
 				{
-					pic.PaintWaypoints(System.Drawing.Graphics.FromImage(bmpImg),
+					pic.PaintWaypoints(gphScroll,
 						new Point(panelMap.DisplayRectangle.X, panelMap.DisplayRectangle.Y));
 				}
-				bmpImg.Save(diaSave.FileName, format);
+				gphScroll.Dispose();
+				if (format.Equals(System.Drawing.Imaging.ImageFormat.Wmf))
+					FrmMain.SaveWmf(bmpImg, diaSave.FileName);
+				else
+					bmpImg.Save(diaSave.FileName, format);
 				bmpImg.Dispose();
 			}
 		}
@@ -574,18 +578,19 @@ namespace Jasta
 			gphScroll.DrawImage(pic.Image, new Rectangle(0, 0, bmpImg.Width, bmpImg.Height), 
 				-panelMap.DisplayRectangle.X, -panelMap.DisplayRectangle.Y,
 				bmpImg.Width, bmpImg.Height, GraphicsUnit.Pixel);
-			pic.PaintTrack(System.Drawing.Graphics.FromImage(bmpImg), 
+			pic.PaintTrack(gphScroll, 
 				new Point(panelMap.DisplayRectangle.X, panelMap.DisplayRectangle.Y));
 			if (chkMark.Checked)
 			{
-				pic.PaintMark(System.Drawing.Graphics.FromImage(bmpImg),
+				pic.PaintMark(gphScroll,
 					new Point(panelMap.DisplayRectangle.X, panelMap.DisplayRectangle.Y));
 			}
 			if (chkWaypoint.Checked)
 			{
-				pic.PaintWaypoints(System.Drawing.Graphics.FromImage(bmpImg),
+				pic.PaintWaypoints(gphScroll,
 					new Point(panelMap.DisplayRectangle.X, panelMap.DisplayRectangle.Y));
 			}
+			gphScroll.Dispose();
 			DataObject objCopy = new DataObject();
 			// With autoConvert false the image is offered only in Bitmap format.
 			objCopy.SetData(System.Windows.Forms.DataFormats.Bitmap, false, bmpImg);

@@ -913,9 +913,10 @@ namespace Jasta
 				if (!System.IO.File.Exists(filename))
 					return false;
 			}
+			XmlTextReader r = null;
 			try
 			{
-				XmlTextReader r = new XmlTextReader(filename);
+				r = new XmlTextReader(filename);
 				// No DTD is processed and no resolver is set, so reading the file never fetches
 				// external resources.
 				r.DtdProcessing = DtdProcessing.Ignore;
@@ -1006,6 +1007,11 @@ namespace Jasta
 			catch(Exception exp)
 			{
 				throw exp;
+			}
+			finally
+			{
+				if (r != null)
+					r.Close();
 			}
 		}
 
@@ -1100,7 +1106,11 @@ namespace Jasta
 				catch { pictureBoxPreview.Image = null; }
 			}
 			else 
+			{
+				if (pictureBoxPreview.Image != null)
+					pictureBoxPreview.Image.Dispose();
 				pictureBoxPreview.Image = null;
+			}
 		
 		}
 

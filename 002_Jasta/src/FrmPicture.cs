@@ -71,9 +71,9 @@ namespace Jasta
 		private void UpdateBtnImageFileText()
 		{
 			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(GetType().Namespace + ".strings", System.Reflection.Assembly.GetExecutingAssembly());
-			// The shown name is imagePath with its first ImageDir.Length characters removed, so it
-			// reads relative to the folder.
-			string text = imagePath.Length > 0 ? imagePath.Remove(0, ImageDir.Length) : resources.GetString("LBL_NOFILE");
+			// A picture in the folder or below shows its name relative to the folder; one chosen
+			// from elsewhere shows its whole path.
+			string text = imagePath.Length > 0 ? (imagePath.StartsWith(ImageDir + Path.DirectorySeparatorChar) ? imagePath.Remove(0, ImageDir.Length) : imagePath) : resources.GetString("LBL_NOFILE");
 
 			Graphics gr = Graphics.FromHwnd(Handle);
 			Size si = gr.MeasureString(text, btnImageFile.Font).ToSize();
@@ -87,6 +87,7 @@ namespace Jasta
 				text = text.Remove(text.Length - 4, 1);
 				si = gr.MeasureString(text, btnImageFile.Font).ToSize();
 			}
+			gr.Dispose();
 			btnImageFile.Text = text;
 		}
 
@@ -143,7 +144,15 @@ protected string ImagePath
 			{
 				Cursor cr = Cursor.Current;
 				Cursor.Current = Cursors.WaitCursor;
-				Image img = Image.FromFile(imagePath);
+				Image img = null;
+				try
+				{
+					img = Image.FromFile(imagePath);
+				}
+				catch (OutOfMemoryException)
+				{
+					// GDI+ answers so for a file that holds no picture; none is shown.
+				}
 				if (img!=null)
 				{
 					// With false, the EXIF grid and the current rotation are kept. Resizing and
@@ -206,7 +215,9 @@ protected string ImagePath
 						w = 1;
 
 					Bitmap bmp = new Bitmap(w, h);
-					(Graphics.FromImage(bmp)).DrawImage(img, 0, 0, bmp.Width, bmp.Height);
+					Graphics gBmp = Graphics.FromImage(bmp);
+					gBmp.DrawImage(img, 0, 0, bmp.Width, bmp.Height);
+					gBmp.Dispose();
 					pictureBox.Image = bmp;
 					img.Dispose();
 				}
@@ -479,6 +490,7 @@ protected string ImagePath
 					ImagePath = ofd.FileName;
 				}
 			}
+			ofd.Dispose();
 		}
 
 		private void btnImageDir_Click(object sender, System.EventArgs e)

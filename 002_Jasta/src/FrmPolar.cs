@@ -324,10 +324,11 @@ namespace Jasta
 		private void btnCopy_Click(object sender, EventArgs e)
 		{
 			// The bitmap is drawn at the control's current size, so the copy matches what is on
-			// screen. The save path instead uses the stored image's own size.
+			// screen. The save path does the same.
 			Bitmap saveImage = new Bitmap(pictureBoxPolar.Image, pictureBoxPolar.Width, pictureBoxPolar.Height);
 			System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(saveImage);
 			this.pictureBoxPolar.PaintPolar(g);
+			g.Dispose();
 			IDataObject data = new DataObject();
 			data.SetData(DataFormats.Bitmap, false, saveImage);
 			// true leaves the data on the clipboard after the application exits.
@@ -376,13 +377,19 @@ namespace Jasta
 						break;
 				}
 
-				// The polar is painted over a copy of the image, so the displayed control is left
-				// unchanged.
-				Bitmap saveImage = new Bitmap(pictureBoxPolar.Image);
+				// The polar is painted over a copy of the image at the control's current size, as it
+				// paints itself, so the displayed control is left unchanged.
+				Bitmap saveImage = new Bitmap(pictureBoxPolar.Image, pictureBoxPolar.Width, pictureBoxPolar.Height);
 				System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(saveImage);
 				this.pictureBoxPolar.PaintPolar(g);
-				saveImage.Save(sfd.FileName, imgformat);
+				if (imgformat.Equals(System.Drawing.Imaging.ImageFormat.Wmf))
+					FrmMain.SaveWmf(saveImage, sfd.FileName);
+				else
+					saveImage.Save(sfd.FileName, imgformat);
+				g.Dispose();
+				saveImage.Dispose();
 			}
+			sfd.Dispose();
 		}
 
 
@@ -423,7 +430,7 @@ namespace Jasta
 			this.arTrack = arTrack;
 			if (this.arTrack != null)
 			{
-				double fAvg = 0;
+				double fAvg = 0, fSin = 0, fCos = 0;
 				int iLen = 0;
 				this.maxSpeed = 0;
 				this.slMaxSpeedDirection.Clear();
@@ -450,6 +457,8 @@ namespace Jasta
 					if (ptGps.Speed > 0.5)
 					{
 						fAvg += ptGps.Direction;
+						fSin += Math.Sin(ptGps.Direction * Math.PI / 180);
+						fCos += Math.Cos(ptGps.Direction * Math.PI / 180);
 						iLen++;
 					}
 				}
@@ -458,9 +467,9 @@ namespace Jasta
 				if (fAvg > 0 && iLen > 0)
 				{
 					// The wind is taken as the opposite of the mean heading. Example: a mean of
-					// 100 gives 280. The plain arithmetic mean doesn't allow for the wrap at
-					// 0/360.
-					this.Degree = (int)Math.Round(fAvg / iLen, 0);
+					// 100 gives 280. The headings are averaged as directions, so 350 and 10 give
+					// a mean of 0, and Atan2's -180..180 becomes 0..360 with the 180 added.
+					this.Degree = (int)Math.Round(Math.Atan2(fSin, fCos) * 180 / Math.PI, 0);
 					this.Degree += 180;
 					this.Degree %= 360;
 				}
@@ -519,6 +528,8 @@ namespace Jasta
 						m.RotateAt(float.Parse(i.ToString()), ptCenter);
 						gp.Transform(m);
 						g.DrawPath(Pens.DarkBlue, gp);
+						m.Dispose();
+						gp.Dispose();
 					}
 				}
 
@@ -669,6 +680,8 @@ namespace Jasta
 						// the centre before going out to the rim.
 						gp1.AddLine(ptCenter, gp.PathPoints[1]);
 					}
+					m.Dispose();
+					gp.Dispose();
 				}
 				if (gp1.PointCount > 0)
 				{
@@ -689,8 +702,11 @@ namespace Jasta
 						Pen pen_Mark = new Pen(Color.Red, 2.0f);
 						g.DrawPath(pen_Mark, gpMark);
 						pen_Mark.Dispose();
+						m.Dispose();
+						gpMark.Dispose();
 					}
 				}
+				gp1.Dispose();
 			}
 		}
 

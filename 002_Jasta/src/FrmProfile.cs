@@ -247,6 +247,7 @@ namespace Jasta
             Bitmap bitmap = new Bitmap(pic.Image, pic.Image.Width, pic.Image.Height);
             Graphics gm = Graphics.FromImage(bitmap);
             pic.PaintProfile(gm);
+            gm.Dispose();
 
             DataObject data = new DataObject();
             data.SetData(DataFormats.Bitmap, false, bitmap);
@@ -297,7 +298,12 @@ namespace Jasta
 
                 // The format follows the selected filter, not the extension typed into the file
                 // name.
-                bitmap.Save(dlgSave.FileName, imageFormat);
+                if (imageFormat.Equals(System.Drawing.Imaging.ImageFormat.Wmf))
+                    FrmMain.SaveWmf(bitmap, dlgSave.FileName);
+                else
+                    bitmap.Save(dlgSave.FileName, imageFormat);
+                gm.Dispose();
+                bitmap.Dispose();
             }
         }
 

@@ -76,13 +76,13 @@ namespace Jasta {
             public string DownAltitude { get { return FrmCalc.ConvDistance(gpxFileInfo.AltitudeDown, UnitsLength.Meter, FrmMain.Settings.UnitHeight).ToString() + " " + JastaSettings.ToString(FrmMain.Settings.UnitHeight); } }
 
             [GlobalizedProperty("PROP_MINLAT_NAME", Category = "PROP_GPXTRACK_CAT", Description = "PROP_MINLAT_DESC", Table = "Jasta.strings")]
-            public double LatitudeMin { get { return gpxFileInfo.MaxLatitude; } }
+            public double LatitudeMin { get { return gpxFileInfo.MinLatitude; } }
             [GlobalizedProperty("PROP_MAXLAT_NAME", Category = "PROP_GPXTRACK_CAT", Description = "PROP_MAXLAT_DESC", Table = "Jasta.strings")]
-            public double LatitudeMax { get { return gpxFileInfo.MinLatitude; } }
+            public double LatitudeMax { get { return gpxFileInfo.MaxLatitude; } }
             [GlobalizedProperty("PROP_MINLON_NAME", Category = "PROP_GPXTRACK_CAT", Description = "PROP_MINLON_DESC", Table = "Jasta.strings")]
-            public double LonitudeMin { get { return gpxFileInfo.MaxLonitude; } }
+            public double LonitudeMin { get { return gpxFileInfo.MinLonitude; } }
             [GlobalizedProperty("PROP_MAXLON_NAME", Category = "PROP_GPXTRACK_CAT", Description = "PROP_MAXLON_DESC", Table = "Jasta.strings")]
-            public double LonitudeMax { get { return gpxFileInfo.MinLonitude; } }
+            public double LonitudeMax { get { return gpxFileInfo.MaxLonitude; } }
         }
 
         protected string path = string.Empty;
@@ -94,8 +94,8 @@ namespace Jasta {
         protected int waypointCount;
         private double minLatitude;
         /// <summary>
-        /// The minimum latitude and longitude start at 0 here but at -999999 after ClearTrackInfo,
-        /// so bounds before the first clear differ from bounds after a clear.
+        /// The minimum latitude and longitude start at 0 here but at 999999 after ClearTrackInfo,
+        /// and the maximum at -999999, so bounds before the first clear differ from bounds after a clear.
         /// </summary>
         private double maxLatitude = 999999;
         private double minLonitude;
@@ -140,10 +140,10 @@ namespace Jasta {
         /// track totals go to zero.
         /// </summary>
         public void ClearTrackInfo() {
-            minLatitude = -999999;
-            maxLatitude = 999999;
-            minLonitude = -999999;
-            maxLonitude = 999999;
+            minLatitude = 999999;
+            maxLatitude = -999999;
+            minLonitude = 999999;
+            maxLonitude = -999999;
             altMin = double.NaN;
             altMax = double.NaN;
             maxSpeed = 0;

@@ -27,7 +27,7 @@ namespace Jasta {
         [StructLayout(LayoutKind.Sequential)]
         public struct NMHDR {
             public IntPtr hwndFrom;
-            public int idFrom;
+            public IntPtr idFrom;
             public int code;
         }
 
@@ -167,11 +167,11 @@ namespace Jasta {
                     // culture, so the cell format and this parse have to agree.
                     if (double.TryParse(lvItem.SubItems[colIdxSpeedValue].Text, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CurrentCulture, out v)) {
                         if (double.IsInfinity(v))
-                            (lvItem.Tag as ProgressBar).Value = int.MaxValue;
+                            (lvItem.Tag as ProgressBar).Value = maxSpeed;
                         else if (double.IsNaN(v))
                             (lvItem.Tag as ProgressBar).Value = 0;
                         else
-                            (lvItem.Tag as ProgressBar).Value = v > int.MaxValue ? int.MaxValue : Convert.ToInt32(Math.Round(v, 0));
+                            (lvItem.Tag as ProgressBar).Value = v > maxSpeed ? maxSpeed : Convert.ToInt32(Math.Round(v, 0));
                     }
                 }
 

@@ -27,7 +27,7 @@ namespace Jasta
 			{
 				tlScrollToX = this.DisplayRectangle.Width - this.ClientRectangle.Width;
 			}
-			if (tlScrollToY + this.Height > this.DisplayRectangle.Height)
+			if (tlScrollToY + this.ClientRectangle.Height > this.DisplayRectangle.Height)
 			{
 				tlScrollToY = this.DisplayRectangle.Height - this.ClientRectangle.Height;
 			}

@@ -105,7 +105,8 @@ namespace Jasta
 			{
 				if (ptShowTooltipTextMousePosition.X == this.Bounds.X)
 				{
-					if (ptShowTooltipTextMousePosition.Y == this.Bounds.Y)
+					// The tip's bottom sits at the cursor (see below).
+					if (ptShowTooltipTextMousePosition.Y == this.Bounds.Bottom)
 					{
 						return;
 					}

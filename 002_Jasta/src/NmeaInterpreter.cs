@@ -93,7 +93,8 @@ namespace Jasta
                     int min = System.Convert.ToInt32(words[1].Substring(2, 2));
                     int sec = System.Convert.ToInt32(words[1].Substring(4, 2));
                     int ms = 0;
-                    if (words[1].Length > 7) { ms = System.Convert.ToInt32(words[1].Substring(7)); }
+                    // The fraction after the point is read as thousandths: ".5" and ".50" give 500 ms.
+                    if (words[1].Length > 7) { ms = System.Convert.ToInt32(words[1].Substring(7).PadRight(3, '0').Substring(0, 3)); }
                     DateTime now = System.DateTime.Now.ToUniversalTime();
                     // The date falls back to 1 January 1980 when the date field is shorter than
                     // six characters.
@@ -203,7 +204,8 @@ namespace Jasta
                     int min = System.Convert.ToInt32(words[1].Substring(2, 2));
                     int sec = System.Convert.ToInt32(words[1].Substring(4, 2));
                     int ms = 0;
-                    if (words[1].Length > 7) { ms = System.Convert.ToInt32(words[1].Substring(7)); }
+                    // The fraction after the point is read as thousandths: ".5" and ".50" give 500 ms.
+                    if (words[1].Length > 7) { ms = System.Convert.ToInt32(words[1].Substring(7).PadRight(3, '0').Substring(0, 3)); }
                     DateTime now = System.DateTime.Now.ToUniversalTime();
                     DateTime currentTime = new DateTime(now.Year, now.Month, now.Day, hour, min, sec, ms);
                     gpsTimestamp = currentTime.ToLocalTime();

@@ -117,7 +117,13 @@ namespace Jasta
             // The image has a fixed size whatever the track length. The control takes the same
             // size so the panel can scroll over it.
             Bitmap bitmap = new Bitmap(1000, 200);
+            Image previous = Image;
             Image = Image.FromHbitmap(bitmap.GetHbitmap(Color.White));
+            bitmap.Dispose();
+            if(previous!=null)
+            {
+                previous.Dispose();
+            }
             Size = new Size(Image.Width, Image.Height);
         }
 
@@ -223,6 +229,8 @@ namespace Jasta
                 g.FillPath(Brushes.Blue, graphicsPath);
                 g.FillPath(Brushes.Red, graphicsPathSelected);
                 g.DrawPath(Pens.Black, graphicsPath);
+                graphicsPath.Dispose();
+                graphicsPathSelected.Dispose();
                 // Integer division: a height of 200 puts the grid lines at 50, 100 and 150. The
                 // labels give maxH at the top and 3/4, 1/2 and 1/4 of it at these lines.
                 g.DrawLine(Pens.Gray, new Point(0, Convert.ToInt32(Image.Height / 4)), new Point(Image.Width, Convert.ToInt32(Image.Height / 4)));

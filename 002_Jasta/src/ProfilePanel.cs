@@ -20,7 +20,7 @@ namespace Jasta
             {
                 left = this.DisplayRectangle.Width - this.ClientRectangle.Width;
             }
-            if (top + this.Height > this.DisplayRectangle.Height)
+            if (top + this.ClientRectangle.Height > this.DisplayRectangle.Height)
             {
                 top = this.DisplayRectangle.Height - this.ClientRectangle.Height;
             }

@@ -41,7 +41,7 @@ namespace Jasta
                     Rectangle r = sbdevent.Bounds;
                     SolidBrush b = new SolidBrush(panel.ForeColor);
                     r.Width = l;
-                    sbdevent.Graphics.FillRegion(b, new Region(r));
+                    sbdevent.Graphics.FillRectangle(b, r);
                     b.Dispose();
                 }
                 else
