@@ -63,6 +63,7 @@ namespace Jasta.Tests
 				string gpx = Target("device.gpx");
 				FrmMain form = App.Start(App.Data("track10.gpx"));
 				Thread first = null, second = null;
+				int ticks = 0;
 				Control.CheckForIllegalCrossThreadCalls = true;
 				try
 				{
@@ -74,6 +75,12 @@ namespace Jasta.Tests
 						App.Click(d, "Start");
 						second = App.Get<Thread>(d, "thread");
 						Process.Start("sh", "-c 'cat \"$0\" > \"$1\"' '" + App.Data("device.txt") + "' '" + device + "'");
+					}, f =>
+					{
+						// A window still open some seconds on (the dialog, or a message) is cancelled, and the test fails below.
+						if (f is FrmMain || ticks++ < 100) return false;
+						f.DialogResult = DialogResult.Cancel;
+						return true;
 					});
 				}
 				finally
