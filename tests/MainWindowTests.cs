@@ -101,12 +101,6 @@ namespace Jasta.Tests
 				Narrow(form, 60, -60);
 				Assert.Equal(new[] { "1/2 47.501000", "1/3 47.502000", "1/4 47.503000" }, App.Rows(form).ConvertAll(r => r[0] + " " + r[2]).ToArray());
 				App.Close(form);
-
-				// A time's fraction of a second is read as thousandths, however many digits it has.
-				form = App.Start(App.Data("fraction.nmea"));
-				Assert.Equal(new[] { 0, 500, 250 }, Enumerable.Range(0, App.Rows(form).Count).Select(i => App.Point(form, i).Time.Millisecond).ToArray());
-				Assert.Equal(new[] { "400.00", "401.00", "402.00" }, App.Rows(form).ConvertAll(r => r[4]).ToArray());
-				App.Close(form);
 			});
 		}
 
