@@ -2977,11 +2977,17 @@ namespace Jasta
 		}
 
 		/// <summary>
-		/// Writes the picture as a placeable Windows metafile (96 units an inch) that holds it as one
-		/// 24-bit StretchDIB record; GDI+ has no WMF encoder, and saving with ImageFormat.Wmf writes PNG.
+		/// Saves the picture in the format. GDI+ has no WMF encoder (saving with ImageFormat.Wmf writes
+		/// PNG), so WMF is written here as a placeable Windows metafile (96 units an inch) that holds
+		/// the picture as one 24-bit StretchDIB record.
 		/// </summary>
-		public static void SaveWmf(Bitmap bitmap, string fileName)
+		public static void SaveImage(Bitmap bitmap, string fileName, System.Drawing.Imaging.ImageFormat format)
 		{
+			if (!format.Equals(System.Drawing.Imaging.ImageFormat.Wmf))
+			{
+				bitmap.Save(fileName, format);
+				return;
+			}
 			int stride = (bitmap.Width * 3 + 3) & ~3;
 			byte[] bits = new byte[stride * bitmap.Height];
 			System.Drawing.Imaging.BitmapData data = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format24bppRgb);

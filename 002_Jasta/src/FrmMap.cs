@@ -560,10 +560,7 @@ namespace Jasta
 						new Point(panelMap.DisplayRectangle.X, panelMap.DisplayRectangle.Y));
 				}
 				gphScroll.Dispose();
-				if (format.Equals(System.Drawing.Imaging.ImageFormat.Wmf))
-					FrmMain.SaveWmf(bmpImg, diaSave.FileName);
-				else
-					bmpImg.Save(diaSave.FileName, format);
+				FrmMain.SaveImage(bmpImg, diaSave.FileName, format);
 				bmpImg.Dispose();
 			}
 		}

@@ -382,10 +382,7 @@ namespace Jasta
 				Bitmap saveImage = new Bitmap(pictureBoxPolar.Image, pictureBoxPolar.Width, pictureBoxPolar.Height);
 				System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(saveImage);
 				this.pictureBoxPolar.PaintPolar(g);
-				if (imgformat.Equals(System.Drawing.Imaging.ImageFormat.Wmf))
-					FrmMain.SaveWmf(saveImage, sfd.FileName);
-				else
-					saveImage.Save(sfd.FileName, imgformat);
+				FrmMain.SaveImage(saveImage, sfd.FileName, imgformat);
 				g.Dispose();
 				saveImage.Dispose();
 			}

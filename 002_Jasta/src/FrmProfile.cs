@@ -298,10 +298,7 @@ namespace Jasta
 
                 // The format follows the selected filter, not the extension typed into the file
                 // name.
-                if (imageFormat.Equals(System.Drawing.Imaging.ImageFormat.Wmf))
-                    FrmMain.SaveWmf(bitmap, dlgSave.FileName);
-                else
-                    bitmap.Save(dlgSave.FileName, imageFormat);
+                FrmMain.SaveImage(bitmap, dlgSave.FileName, imageFormat);
                 gm.Dispose();
                 bitmap.Dispose();
             }
