@@ -116,9 +116,6 @@ namespace Shared.Tools.Exif {
 					// representing numerator and denominator
 					rationalValues = new Fraction[aPropertyItem.Len / 8];
 					for (int index = 0; index < rationalValues.Length; index++) {
-						// The numerator and denominator are reset on each pass. Both are
-						// overwritten right away, so the reset does not change the result.
-						num = 1;denum = 1;
 						num = BitConverter.ToUInt32(aPropertyItem.Value, index * 8);
 						denum = BitConverter.ToUInt32(aPropertyItem.Value, index * 8 + 4);
 						rationalValues[index] = new Fraction(num, denum);
