@@ -122,7 +122,7 @@ namespace Jasta.Tests
 				Assert.Equal(5, kml.SelectSingleNode("//k:Folder[@name='Morning']//k:coordinates", ns).InnerText.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Count(l => l.Trim() != ""));
 				GpxFileInfo info = App.Get<GpxFileInfo>(form, "gpxFileInfo");
 				Assert.Equal((info.MinLatitude + info.MaxLatitude) / 2, double.Parse(kml.SelectSingleNode("//k:LookAt/k:latitude", ns).InnerText, System.Globalization.CultureInfo.InvariantCulture), 6);
-				Assert.Equal((info.MinLonitude + info.MaxLonitude) / 2, double.Parse(kml.SelectSingleNode("//k:LookAt/k:longitude", ns).InnerText, System.Globalization.CultureInfo.InvariantCulture), 6);
+				Assert.Equal((info.MinLongitude + info.MaxLongitude) / 2, double.Parse(kml.SelectSingleNode("//k:LookAt/k:longitude", ns).InnerText, System.Globalization.CultureInfo.InvariantCulture), 6);
 				App.Close(form);
 			});
 		}

@@ -29,7 +29,7 @@ namespace Jasta.Tests
 
 		static MapImage Pic(FrmMap map) { return App.Get<MapImage>(map, "pic"); }
 
-		static Point At(MapImage pic, GpsPoint p) { return pic.GpsToPoint(p.Lonitude, p.Latitude); }
+		static Point At(MapImage pic, GpsPoint p) { return pic.GpsToPoint(p.Longitude, p.Latitude); }
 
 		static Point Mid(MapImage pic, GpsPoint a, GpsPoint b)
 		{

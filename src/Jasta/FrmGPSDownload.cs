@@ -530,7 +530,7 @@ public class FrmGPSDownload : System.Windows.Forms.Form
             {
                 FrmGPSDownload.g7to_getwaypoint(i, ref rec);
                 gpsPt.Latitude = rec.la;
-                gpsPt.Lonitude = rec.lo;
+                gpsPt.Longitude = rec.lo;
                 gpsPt.Altitude = rec.altitude;
                 // The DateTime constructor throws ArgumentOutOfRangeException on an invalid field,
                 // such as month 0.
@@ -547,7 +547,7 @@ public class FrmGPSDownload : System.Windows.Forms.Form
             {
                 FrmGPSDownload.g7to_gettrackpoint(i, ref rec);
                 gpsPt.Latitude = rec.la;
-                gpsPt.Lonitude = rec.lo;
+                gpsPt.Longitude = rec.lo;
                 gpsPt.Altitude = rec.altitude;
                 gpsPt.Time = new GpsPointTime(rec.year, rec.monthn, rec.dayofmonth, rec.ht, rec.mt, rec.st);
                 // The first trackpoint opens a trk named after its comment, and the first trkseg.

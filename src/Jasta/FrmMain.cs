@@ -1205,14 +1205,14 @@ namespace Jasta
 					{
 						wpIdx++;
 						XmlAttribute aLatitude = nodeWP.Attributes["lat"];
-						XmlAttribute aLonitude = nodeWP.Attributes["lon"];
+						XmlAttribute aLongitude = nodeWP.Attributes["lon"];
 						XmlElement eHeight = nodeWP["ele"];
 						XmlElement eTime = nodeWP["time"];
 						XmlElement eName = nodeWP["name"];
 						XmlElement eSym = nodeWP["sym"];
-						if (aLatitude.Value!=null && aLonitude.Value!=null)
+						if (aLatitude.Value!=null && aLongitude.Value!=null)
 						{
-							GpsPoint gpsPt = this.GpsPointFromGpx(nodeWP, aLatitude, aLonitude, eHeight, eTime, nfi);
+							GpsPoint gpsPt = this.GpsPointFromGpx(nodeWP, aLatitude, aLongitude, eHeight, eTime, nfi);
 							// Null means the point could not be parsed. If the user chose to
 							// cancel in the error dialog, the status is Error and the remaining
 							// waypoints are skipped.
@@ -1364,7 +1364,7 @@ namespace Jasta
 								else
 								{
 									double deltaLatitude = (gpsPt.Latitude - gpsPtLast.Latitude) / ts.TotalSeconds;
-									double deltaLonitude = (gpsPt.Lonitude - gpsPtLast.Lonitude) / ts.TotalSeconds;
+									double deltaLongitude = (gpsPt.Longitude - gpsPtLast.Longitude) / ts.TotalSeconds;
 									double deltaAltitude = (gpsPt.Altitude - gpsPtLast.Altitude) / ts.TotalSeconds;
 									int step = 1;
 									// Example with Intervall = 5 and a 12 s gap: points at +5 s
@@ -1372,9 +1372,9 @@ namespace Jasta
 									// loop stops.
 									while (ts.TotalSeconds > Settings.Intervall)
 									{
-										GpsPoint gpsPtNew = new GpsPoint(gpsPtLast.Latitude, gpsPtLast.Lonitude, gpsPtLast.Altitude, gpsPtLast.Time);
+										GpsPoint gpsPtNew = new GpsPoint(gpsPtLast.Latitude, gpsPtLast.Longitude, gpsPtLast.Altitude, gpsPtLast.Time);
 										gpsPtNew.Latitude += deltaLatitude * step * Settings.Intervall;
-										gpsPtNew.Lonitude += deltaLonitude * step * Settings.Intervall;
+										gpsPtNew.Longitude += deltaLongitude * step * Settings.Intervall;
 										gpsPtNew.Altitude += deltaAltitude * step * Settings.Intervall;
 										gpsPtNew.Time = gpsPtNew.Time.Add(new TimeSpan(0, 0, 0, step * Settings.Intervall, 0));
 										gpsPtNew.TrackNr = 1;
@@ -1427,9 +1427,9 @@ namespace Jasta
 			try
 			{
 				double latitude = double.Parse(aLat.Value.ToString(), NumberStyles.Number, nfi);
-				double lonitude = double.Parse(aLon.Value.ToString(), NumberStyles.Number, nfi);
+				double longitude = double.Parse(aLon.Value.ToString(), NumberStyles.Number, nfi);
 				double altitude = (eHeight != null && eHeight.InnerText.Trim().Length > 0) ? double.Parse(eHeight.InnerText, NumberStyles.Number, nfi) : 0;
-				return new GpsPoint(latitude, lonitude, altitude, eTime != null ? DateTime.Parse(eTime.InnerText) : DateTime.MinValue);
+				return new GpsPoint(latitude, longitude, altitude, eTime != null ? DateTime.Parse(eTime.InnerText) : DateTime.MinValue);
 			}
 			catch (Exception ex)
 			{
@@ -1533,19 +1533,19 @@ namespace Jasta
 						}
 
 						XmlAttribute aLatitude = nodePoint.Attributes["lat"];
-						XmlAttribute aLonitude = nodePoint.Attributes["lon"];
+						XmlAttribute aLongitude = nodePoint.Attributes["lon"];
 						XmlElement eHeight = nodePoint["ele"];
 						XmlElement eTime = nodePoint["time"];
 						// Points without a position or time are skipped silently, without asking
 						// the user.
 						if (aLatitude.Value == null || aLatitude.Value.ToString().Trim().Length == 0 ||
-							aLonitude.Value == null || aLonitude.Value.ToString().Trim().Length == 0 ||
+							aLongitude.Value == null || aLongitude.Value.ToString().Trim().Length == 0 ||
 							eTime == null || eTime.InnerText.Trim().Length == 0)
 						{
 							continue;
 						}
 
-						GpsPoint gpsPt = this.GpsPointFromGpx(nodePoint, aLatitude, aLonitude, eHeight, eTime, nfi);
+						GpsPoint gpsPt = this.GpsPointFromGpx(nodePoint, aLatitude, aLongitude, eHeight, eTime, nfi);
 						if (gpsPt == null)
 						{
 							if (this.gpxFileInfo.Status == GpxFileInfo.FileStatus.Error)
@@ -1556,7 +1556,7 @@ namespace Jasta
 						}
 
 						// Coordinates beyond ±360 are dropped as unusable.
-						if (System.Math.Abs(gpsPt.Latitude) > 360 || System.Math.Abs(gpsPt.Lonitude) > 360)
+						if (System.Math.Abs(gpsPt.Latitude) > 360 || System.Math.Abs(gpsPt.Longitude) > 360)
 						{
 							continue;
 						}
@@ -1586,14 +1586,14 @@ namespace Jasta
 								else
 								{
 									double deltaLatitude = (gpsPt.Latitude - gpsPtLast.Latitude) / ts.TotalSeconds;
-									double deltaLonitude = (gpsPt.Lonitude - gpsPtLast.Lonitude) / ts.TotalSeconds;
+									double deltaLongitude = (gpsPt.Longitude - gpsPtLast.Longitude) / ts.TotalSeconds;
 									double deltaAltitude = (gpsPt.Altitude - gpsPtLast.Altitude) / ts.TotalSeconds;
 									int step = 1;
 									while (ts.TotalSeconds > Settings.Intervall)
 									{
-										GpsPoint gpsPtNew = new GpsPoint(gpsPtLast.Latitude, gpsPtLast.Lonitude, gpsPtLast.Altitude, gpsPtLast.Time);
+										GpsPoint gpsPtNew = new GpsPoint(gpsPtLast.Latitude, gpsPtLast.Longitude, gpsPtLast.Altitude, gpsPtLast.Time);
 										gpsPtNew.Latitude += deltaLatitude * step * Settings.Intervall;
-										gpsPtNew.Lonitude += deltaLonitude * step * Settings.Intervall;
+										gpsPtNew.Longitude += deltaLongitude * step * Settings.Intervall;
 										gpsPtNew.Altitude += deltaAltitude * step * Settings.Intervall;
 										gpsPtNew.Time = gpsPtNew.Time.Add(new TimeSpan(0, 0, 0, step * Settings.Intervall, 0));
 										gpsPtNew.TrackNr = trackIdx;
@@ -2000,8 +2000,8 @@ namespace Jasta
 			if (gpsPtPrev != null)
 			{
 				distanceHorz = Settings.CalculatingModel == 0
-					? FrmCalc.DistanceSphere(gpsPtPrev.Latitude, gpsPtPrev.Lonitude, gpsPt.Latitude, gpsPt.Lonitude, Settings.UnitLength)
-					: FrmCalc.DistanceEllipsoid(gpsPtPrev.Latitude, gpsPtPrev.Lonitude, gpsPt.Latitude, gpsPt.Lonitude, Settings.UnitLength);
+					? FrmCalc.DistanceSphere(gpsPtPrev.Latitude, gpsPtPrev.Longitude, gpsPt.Latitude, gpsPt.Longitude, Settings.UnitLength)
+					: FrmCalc.DistanceEllipsoid(gpsPtPrev.Latitude, gpsPtPrev.Longitude, gpsPt.Latitude, gpsPt.Longitude, Settings.UnitLength);
 				distance = distanceHorz;
 				distanceVert = gpsPtPrev.Altitude > gpsPt.Altitude ? gpsPtPrev.Altitude - gpsPt.Altitude : gpsPt.Altitude - gpsPtPrev.Altitude;
 				distanceVert = FrmCalc.ConvDistance(distanceVert, UnitsLength.Meter, Settings.UnitLength);
@@ -2032,13 +2032,13 @@ namespace Jasta
 						gpsPtPrev.Time, gpsPt.Time);
 					// Direction is undefined when the position does not move, so the previous
 					// direction is kept.
-					if (gpsPtPrev.Latitude == gpsPt.Latitude && gpsPtPrev.Lonitude == gpsPt.Lonitude)
+					if (gpsPtPrev.Latitude == gpsPt.Latitude && gpsPtPrev.Longitude == gpsPt.Longitude)
 					{
 						direction = gpsPtPrev.Direction;
 					}
 					else
 					{
-						direction = FrmCalc.Direction(gpsPtPrev.Latitude, gpsPtPrev.Lonitude, gpsPt.Latitude, gpsPt.Lonitude);
+						direction = FrmCalc.Direction(gpsPtPrev.Latitude, gpsPtPrev.Longitude, gpsPt.Latitude, gpsPt.Longitude);
 					}
 				}
 
@@ -2098,7 +2098,7 @@ namespace Jasta
 			}
 
 			item.SubItems[chLat.Index].Text = gpsPt.Latitude.ToString("0.000000");
-			item.SubItems[chLon.Index].Text = gpsPt.Lonitude.ToString("0.000000");
+			item.SubItems[chLon.Index].Text = gpsPt.Longitude.ToString("0.000000");
 			item.SubItems[chHeight.Index].Text = FrmCalc.ConvDistance(gpsPt.Altitude, UnitsLength.Meter, Settings.UnitHeight).ToString("0.00");
 			item.SubItems[chDist.Index].Text = gpsPt.DistanceTrack.ToString("0.0000");
 			item.SubItems[chSpeed.Index].Text = gpsPt.Speed.ToString("0.00");
@@ -2117,13 +2117,13 @@ namespace Jasta
 			{
 				this.gpxFileInfo.MaxLatitude = gpsPt.Latitude;
 			}
-			if (gpsPt.Lonitude < this.gpxFileInfo.MinLonitude)
+			if (gpsPt.Longitude < this.gpxFileInfo.MinLongitude)
 			{
-				this.gpxFileInfo.MinLonitude = gpsPt.Lonitude;
+				this.gpxFileInfo.MinLongitude = gpsPt.Longitude;
 			}
-			if (gpsPt.Lonitude > this.gpxFileInfo.MaxLonitude)
+			if (gpsPt.Longitude > this.gpxFileInfo.MaxLongitude)
 			{
-				this.gpxFileInfo.MaxLonitude = gpsPt.Lonitude;
+				this.gpxFileInfo.MaxLongitude = gpsPt.Longitude;
 			}
 			if (double.IsNaN(this.gpxFileInfo.AltitudeMax) || gpsPt.Altitude > this.gpxFileInfo.AltitudeMax)
 			{
@@ -2387,9 +2387,9 @@ namespace Jasta
 		private void btnCalc_Click(object sender, System.EventArgs e)
 		{
 			double startLatitude = 0;
-			double startLonitude = 0;
+			double startLongitude = 0;
 			double endLatitude = 0;
-			double endLonitude = 0;
+			double endLongitude = 0;
 			DateTime startDate = DateTime.Now;
 			DateTime endDate = DateTime.Now;
 			if (this.lvPoint.SelectedItems.Count>0)
@@ -2397,13 +2397,13 @@ namespace Jasta
 				GpsPoint gpsPointStart = this.arTrack[this.lvPoint.SelectedItems[0].Index] as GpsPoint;
 				GpsPoint gpsPointEnd = this.arTrack[this.lvPoint.SelectedItems[this.lvPoint.SelectedItems.Count-1].Index] as GpsPoint;
 				startLatitude = gpsPointStart.Latitude;
-				startLonitude = gpsPointStart.Lonitude;
+				startLongitude = gpsPointStart.Longitude;
 				startDate = gpsPointStart.Time;
 				endLatitude = gpsPointEnd.Latitude;
-				endLonitude = gpsPointEnd.Lonitude;
+				endLongitude = gpsPointEnd.Longitude;
 				endDate = gpsPointEnd.Time;
 			}
-			FrmCalc frmCalc = new FrmCalc(startLatitude, startLonitude, endLatitude, endLonitude, startDate, endDate);
+			FrmCalc frmCalc = new FrmCalc(startLatitude, startLongitude, endLatitude, endLongitude, startDate, endDate);
 			frmCalc.SetUnits(Settings.UnitLength, Settings.UnitTime, Settings.UnitSpeed);
 			frmCalc.ShowDialog();
 		}
@@ -2482,8 +2482,8 @@ namespace Jasta
 					// box again.
 					if (Settings.Map != string.Empty && this.arTrack!=null && this.arTrack.Count>0)
 					{
-						if (gpxFileInfo.MinLonitude < Settings.MapTopLeft.X ||
-							gpxFileInfo.MaxLonitude > Settings.MapBottomRight.X ||
+						if (gpxFileInfo.MinLongitude < Settings.MapTopLeft.X ||
+							gpxFileInfo.MaxLongitude > Settings.MapBottomRight.X ||
 							gpxFileInfo.MaxLatitude > Settings.MapTopLeft.Y ||
 							gpxFileInfo.MinLatitude < Settings.MapBottomRight.Y)
 						{
@@ -2598,7 +2598,7 @@ namespace Jasta
 		private PointF EmptyMapTopLeft()
 		{
 			return new PointF(
-				float.Parse((gpxFileInfo.MinLonitude - System.Math.Abs(gpxFileInfo.MaxLonitude - gpxFileInfo.MinLonitude)/100*5).ToString()), 
+				float.Parse((gpxFileInfo.MinLongitude - System.Math.Abs(gpxFileInfo.MaxLongitude - gpxFileInfo.MinLongitude)/100*5).ToString()), 
 				float.Parse((gpxFileInfo.MaxLatitude + System.Math.Abs(gpxFileInfo.MaxLatitude - gpxFileInfo.MinLatitude)/100*5).ToString()));
 
 		}
@@ -2606,7 +2606,7 @@ namespace Jasta
 		private PointF EmptyMapBottomRight()
 		{
 			return new PointF(
-				float.Parse((gpxFileInfo.MaxLonitude + System.Math.Abs(gpxFileInfo.MaxLonitude - gpxFileInfo.MinLonitude)/100*5).ToString()), 
+				float.Parse((gpxFileInfo.MaxLongitude + System.Math.Abs(gpxFileInfo.MaxLongitude - gpxFileInfo.MinLongitude)/100*5).ToString()), 
 				float.Parse((gpxFileInfo.MinLatitude - System.Math.Abs(gpxFileInfo.MaxLatitude - gpxFileInfo.MinLatitude)/100*5).ToString()));
 		}
 
@@ -2946,7 +2946,7 @@ namespace Jasta
 			// ToString follows the current culture; a decimal comma is replaced so GPX always gets
 			// ".".
 			xmlWriter.WriteAttributeString("lat", gpsPoint.Latitude.ToString().Replace(",", "."));
-			xmlWriter.WriteAttributeString("lon", gpsPoint.Lonitude.ToString().Replace(",", "."));
+			xmlWriter.WriteAttributeString("lon", gpsPoint.Longitude.ToString().Replace(",", "."));
 			xmlWriter.WriteElementString("ele", gpsPoint.Altitude.ToString().Replace(",", "."));
 			// Times are written as UTC with a "Z" suffix, to whole seconds; a waypoint read without
 			// a time is written without one.
@@ -2963,7 +2963,7 @@ namespace Jasta
 		{
 			xmlWriter.WriteStartElement("trkpt");
 			xmlWriter.WriteAttributeString("lat", gpsPoint.Latitude.ToString().Replace(",", "."));
-			xmlWriter.WriteAttributeString("lon", gpsPoint.Lonitude.ToString().Replace(",", "."));
+			xmlWriter.WriteAttributeString("lon", gpsPoint.Longitude.ToString().Replace(",", "."));
 			xmlWriter.WriteElementString("ele", gpsPoint.Altitude.ToString().Replace(",", "."));
 			xmlWriter.WriteElementString("time", gpsPoint.Time.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ"));
 			xmlWriter.WriteEndElement();
@@ -3040,9 +3040,9 @@ namespace Jasta
 			// Bounds
 			xmlWriter.WriteStartElement("bounds");
 			xmlWriter.WriteAttributeString("maxlat", gpxFileInfo.MaxLatitude.ToString().Replace(",", "."));
-			xmlWriter.WriteAttributeString("minlon", gpxFileInfo.MinLonitude.ToString().Replace(",", "."));
+			xmlWriter.WriteAttributeString("minlon", gpxFileInfo.MinLongitude.ToString().Replace(",", "."));
 			xmlWriter.WriteAttributeString("minlat", gpxFileInfo.MinLatitude.ToString().Replace(",", "."));
-			xmlWriter.WriteAttributeString("maxlon", gpxFileInfo.MaxLonitude.ToString().Replace(",", "."));
+			xmlWriter.WriteAttributeString("maxlon", gpxFileInfo.MaxLongitude.ToString().Replace(",", "."));
 			xmlWriter.WriteEndElement();
 
 			//waypoints
@@ -3147,12 +3147,12 @@ namespace Jasta
 			xmlWriter.WriteStartElement("LookAt");
 			// The view centres on the middle of the bounds, or on the first selected point if
 			// there is one.
-			double longitude = this.gpxFileInfo.MinLonitude + (this.gpxFileInfo.MaxLonitude-this.gpxFileInfo.MinLonitude)/2;
+			double longitude = this.gpxFileInfo.MinLongitude + (this.gpxFileInfo.MaxLongitude-this.gpxFileInfo.MinLongitude)/2;
 			double latitude = this.gpxFileInfo.MinLatitude + (this.gpxFileInfo.MaxLatitude-this.gpxFileInfo.MinLatitude)/2;
 			if (this.lvPoint.SelectedItems.Count>0)
 			{
 				GpsPoint gpsPoint = this.arTrack[this.lvPoint.SelectedItems[0].Index] as GpsPoint;
-				longitude = gpsPoint.Lonitude;
+				longitude = gpsPoint.Longitude;
 				latitude = gpsPoint.Latitude;
 			}
 			xmlWriter.WriteElementString("longitude", longitude.ToString().Replace(",", "."));
@@ -3181,7 +3181,7 @@ namespace Jasta
 					xmlWriter.WriteElementString("styleUrl", "#waypoint");
 					xmlWriter.WriteStartElement("Point");
 					// KML coordinates are in the order longitude, latitude, altitude.
-					xmlWriter.WriteAttributeString("coordinates", gpsPoint.Lonitude.ToString().Replace(",", ".") + "," + gpsPoint.Latitude.ToString().Replace(",", ".") + "," + gpsPoint.Altitude.ToString().Replace(",", "."));
+					xmlWriter.WriteAttributeString("coordinates", gpsPoint.Longitude.ToString().Replace(",", ".") + "," + gpsPoint.Latitude.ToString().Replace(",", ".") + "," + gpsPoint.Altitude.ToString().Replace(",", "."));
 					xmlWriter.WriteEndElement();
 					xmlWriter.WriteEndElement(); // placemark
 				}
@@ -3226,7 +3226,7 @@ namespace Jasta
 							xmlWriter.WriteElementString("tessellate","1");
 							xmlWriter.WriteElementString("altitudeMode", "clampToGround");
 						}
-						coordinates += gpsPoint.Lonitude.ToString().Replace(",", ".");
+						coordinates += gpsPoint.Longitude.ToString().Replace(",", ".");
 						coordinates += ",";
 						coordinates += gpsPoint.Latitude.ToString().Replace(",", ".");
 						coordinates += ",";

@@ -154,7 +154,7 @@ namespace Jasta
 			// Points outside the map's coordinate bounds are ignored rather than scrolled to.
 			if (IsPointOnMap(gpsPoint))
 			{
-				Point pt = pic.GpsToPoint(gpsPoint.Lonitude, gpsPoint.Latitude);
+				Point pt = pic.GpsToPoint(gpsPoint.Longitude, gpsPoint.Latitude);
 				panelMap.ScrollToPoint(pt);
 			}
 		}
@@ -162,7 +162,7 @@ namespace Jasta
 		#region IsPointVisible ----------------------------------------------------
 		public bool IsPointVisible(GpsPoint gpsPoint)
 		{
-			return panelMap.IsPointVisible(pic.GpsToPoint(gpsPoint.Lonitude, gpsPoint.Latitude));
+			return panelMap.IsPointVisible(pic.GpsToPoint(gpsPoint.Longitude, gpsPoint.Latitude));
 		}
 		#endregion
 		#region IsPointOnMap ------------------------------------------------------
@@ -170,8 +170,8 @@ namespace Jasta
 		{
 			// Bounds are inclusive. Latitude falls from top to bottom, so the top-left Y is the
 			// upper latitude limit and the bottom-right Y the lower one.
-			return ((gpsPoint.Lonitude >= pic.CoordTopLeft.X)
-				&& (gpsPoint.Lonitude <= pic.CoordBottomRight.X)
+			return ((gpsPoint.Longitude >= pic.CoordTopLeft.X)
+				&& (gpsPoint.Longitude <= pic.CoordBottomRight.X)
 				&& (gpsPoint.Latitude <= pic.CoordTopLeft.Y)
 				&& (gpsPoint.Latitude >= pic.CoordBottomRight.Y));
 		}

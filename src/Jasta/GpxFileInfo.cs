@@ -80,9 +80,9 @@ namespace Jasta {
             [GlobalizedProperty("PROP_MAXLAT_NAME", Category = "PROP_GPXTRACK_CAT", Description = "PROP_MAXLAT_DESC", Table = "Jasta.strings")]
             public double LatitudeMax { get { return gpxFileInfo.MaxLatitude; } }
             [GlobalizedProperty("PROP_MINLON_NAME", Category = "PROP_GPXTRACK_CAT", Description = "PROP_MINLON_DESC", Table = "Jasta.strings")]
-            public double LonitudeMin { get { return gpxFileInfo.MinLonitude; } }
+            public double LongitudeMin { get { return gpxFileInfo.MinLongitude; } }
             [GlobalizedProperty("PROP_MAXLON_NAME", Category = "PROP_GPXTRACK_CAT", Description = "PROP_MAXLON_DESC", Table = "Jasta.strings")]
-            public double LonitudeMax { get { return gpxFileInfo.MaxLonitude; } }
+            public double LongitudeMax { get { return gpxFileInfo.MaxLongitude; } }
         }
 
         protected string path = string.Empty;
@@ -98,8 +98,8 @@ namespace Jasta {
         /// and the maximum at -999999, so bounds before the first clear differ from bounds after a clear.
         /// </summary>
         private double maxLatitude = 999999;
-        private double minLonitude;
-        private double maxLonitude = 999999;
+        private double minLongitude;
+        private double maxLongitude = 999999;
 
         /// <summary>
         /// NaN means no altitude has been seen yet; display code then shows NaN after conversion.
@@ -142,8 +142,8 @@ namespace Jasta {
         public void ClearTrackInfo() {
             minLatitude = 999999;
             maxLatitude = -999999;
-            minLonitude = 999999;
-            maxLonitude = -999999;
+            minLongitude = 999999;
+            maxLongitude = -999999;
             altMin = double.NaN;
             altMax = double.NaN;
             maxSpeed = 0;
@@ -269,20 +269,20 @@ namespace Jasta {
                 maxLatitude = value;
             }
         }
-        public double MinLonitude {
+        public double MinLongitude {
             get {
-                return minLonitude;
+                return minLongitude;
             }
             set {
-                minLonitude = value;
+                minLongitude = value;
             }
         }
-        public double MaxLonitude {
+        public double MaxLongitude {
             get {
-                return maxLonitude;
+                return maxLongitude;
             }
             set {
-                maxLonitude = value;
+                maxLongitude = value;
             }
         }
 

@@ -347,7 +347,7 @@ namespace Jasta {
     /// </summary>
     public class GpsPoint {
         public double Latitude;
-        public double Lonitude;
+        public double Longitude;
         public int TrackNr = 1;
         public int SegmentNr = 1;
         public int PointNr = 1;
@@ -380,9 +380,9 @@ namespace Jasta {
             empty = true;
         }
 
-        public GpsPoint(double latitude, double lonitude, double altitude, DateTime time) {
+        public GpsPoint(double latitude, double longitude, double altitude, DateTime time) {
             Latitude = latitude;
-            Lonitude = lonitude;
+            Longitude = longitude;
             Altitude = altitude;
             Time = time;
             empty = false;

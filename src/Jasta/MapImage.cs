@@ -260,12 +260,12 @@ namespace Jasta
 			using (Pen penRange = new Pen(FrmMain.Settings.DrawTrackSegmentColor, FrmMain.Settings.DrawTrackWidth))
 			{
 				GpsPoint gpsPrev = (GpsPoint)arTrack[0];
-				Point ptPrev = GpsToPoint(gpsPrev.Lonitude, gpsPrev.Latitude);
+				Point ptPrev = GpsToPoint(gpsPrev.Longitude, gpsPrev.Latitude);
 				ptPrev.Offset(offset.X, offset.Y);
 				for (int i = 1; i < arTrack.Count; i++)
 				{
 					GpsPoint gpsPoint = (GpsPoint)arTrack[i];
-					Point pt = GpsToPoint(gpsPoint.Lonitude, gpsPoint.Latitude);
+					Point pt = GpsToPoint(gpsPoint.Longitude, gpsPoint.Latitude);
 					pt.Offset(offset.X, offset.Y);
 					// Separate tracks and segments are not joined.
 					if ((gpsPoint.TrackNr == gpsPrev.TrackNr) && (gpsPoint.SegmentNr == gpsPrev.SegmentNr))
@@ -288,7 +288,7 @@ namespace Jasta
 			{
 				return;
 			}
-			Point pt = GpsToPoint(ptMark.Lonitude, ptMark.Latitude);
+			Point pt = GpsToPoint(ptMark.Longitude, ptMark.Latitude);
 			pt.Offset(offset.X, offset.Y);
 			using (Pen pen = new Pen(Color.Red, 2))
 			{
@@ -310,7 +310,7 @@ namespace Jasta
 			{
 				foreach (GpsPoint gpsPoint in arWaypoint)
 				{
-					Point pt = GpsToPoint(gpsPoint.Lonitude, gpsPoint.Latitude);
+					Point pt = GpsToPoint(gpsPoint.Longitude, gpsPoint.Latitude);
 					pt.Offset(offset.X, offset.Y);
 					g.DrawLine(Pens.Black, pt.X, pt.Y, pt.X, pt.Y - 16);
 					g.FillPolygon(Brushes.Red, new Point[] { new Point(pt.X, pt.Y - 16), new Point(pt.X + 10, pt.Y - 12), new Point(pt.X, pt.Y - 8) });
@@ -377,7 +377,7 @@ namespace Jasta
 				for (int i = 0; i < arTrack.Count; i++)
 				{
 					GpsPoint gpsPoint = (GpsPoint)arTrack[i];
-					Point pt = GpsToPoint(gpsPoint.Lonitude, gpsPoint.Latitude);
+					Point pt = GpsToPoint(gpsPoint.Longitude, gpsPoint.Latitude);
 					if ((Math.Abs(pt.X - x) <= hitRange) && (Math.Abs(pt.Y - y) <= hitRange))
 					{
 						return i;
