@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
-using GpsPointTime = System.DateTime;
 
 namespace Jasta
 {
@@ -534,7 +533,7 @@ public class FrmGPSDownload : System.Windows.Forms.Form
                 gpsPt.Altitude = rec.altitude;
                 // The DateTime constructor throws ArgumentOutOfRangeException on an invalid field,
                 // such as month 0.
-                gpsPt.Time = new GpsPointTime(rec.year, rec.monthn, rec.dayofmonth, rec.ht, rec.mt, rec.st);
+                gpsPt.Time = new DateTime(rec.year, rec.monthn, rec.dayofmonth, rec.ht, rec.mt, rec.st);
                 gpsPt.Name = rec.ident;
                 FrmMain.MainForm.WriteGpxWaypoint(writer, gpsPt);
             }
@@ -549,7 +548,7 @@ public class FrmGPSDownload : System.Windows.Forms.Form
                 gpsPt.Latitude = rec.la;
                 gpsPt.Longitude = rec.lo;
                 gpsPt.Altitude = rec.altitude;
-                gpsPt.Time = new GpsPointTime(rec.year, rec.monthn, rec.dayofmonth, rec.ht, rec.mt, rec.st);
+                gpsPt.Time = new DateTime(rec.year, rec.monthn, rec.dayofmonth, rec.ht, rec.mt, rec.st);
                 // The first trackpoint opens a trk named after its comment, and the first trkseg.
                 if (last == null)
                 {
