@@ -677,7 +677,7 @@ namespace Jasta
 		}
 
 		/// <summary>
-		/// Works in metres on a sphere whose radius is a scaled by the factor in phgrs80_du. The
+		/// Works in metres on a sphere whose radius is a scaled by 1 - e·sin²(mean latitude). The
 		/// cosine term equals sin l1·sin l2 + cos l1·cos l2·cos(Δlon), because cos(l1−l2) expands
 		/// to cos l1·cos l2 + sin l1·sin l2.
 		/// </summary>
@@ -685,10 +685,10 @@ namespace Jasta
 		{
 			double a = 6378137.0;
 			double e = 0.0033493;
-			double phgrs80_du = a * (1.0 - e * Math.Pow(Math.Sin((l1 + l2) / 2.0 * Math.PI / 180), 2.0));
+			double radius = a * (1.0 - e * Math.Pow(Math.Sin((l1 + l2) / 2.0 * Math.PI / 180), 2.0));
 			double ds = (Math.Cos((g1 * Math.PI / 180) - (g2 * Math.PI / 180)) - 1.0) * Math.Cos(l1 * Math.PI / 180) * Math.Cos(l2 * Math.PI / 180) 
 				+ Math.Cos((l1 * Math.PI / 180) - (l2 * Math.PI / 180));
-			ds = phgrs80_du * Math.Acos(ds);
+			ds = radius * Math.Acos(ds);
 			switch (unitLength)
 			{
 				case UnitsLength.NauticalMile : 
@@ -839,18 +839,18 @@ namespace Jasta
 				errorProvider.SetError(edtConvGeoDeg, "");
 				errorProvider.SetError(edtConvGeoMin, "");
 				errorProvider.SetError(edtConvGeoSec, "");
-				double p = edtConvDec.Text.Trim().Length == 0 ? 0 : double.Parse(edtConvDec.Text.Trim());
+				double decimalDegrees = edtConvDec.Text.Trim().Length == 0 ? 0 : double.Parse(edtConvDec.Text.Trim());
 				// Raise the flag so the DMS fields' TextChanged handler ignores these programmatic
 				// writes. Otherwise the two converters would keep rewriting each other.
 				this.set_edtConvGeo = true;
-				// The sign goes in front separately, because the digits come from Math.Abs(p). An
-				// empty field counts as 0.
-				edtConvGeoDeg.Text = p < 0 ? "-" : "";
-				edtConvGeoDeg.Text += Math.Floor(Math.Abs(p)).ToString("000");
-				edtConvGeoMin.Text = (Math.Floor((Math.Abs(p) - Math.Floor(Math.Abs(p))) * 60)).ToString("00");
+				// The sign goes in front separately, because the digits come from the absolute value.
+				// An empty field counts as 0.
+				edtConvGeoDeg.Text = decimalDegrees < 0 ? "-" : "";
+				edtConvGeoDeg.Text += Math.Floor(Math.Abs(decimalDegrees)).ToString("000");
+				edtConvGeoMin.Text = (Math.Floor((Math.Abs(decimalDegrees) - Math.Floor(Math.Abs(decimalDegrees))) * 60)).ToString("00");
 				// Seconds are the fraction times 3600, mod 60. Example: 12.5125 gives "012", 30
 				// (0.5125 × 60 = 30.75, floored) and 45 (1845 mod 60).
-				edtConvGeoSec.Text = (Math.Floor((Math.Abs(p) - Math.Floor(Math.Abs(p))) * 3600 % 60)).ToString("00");
+				edtConvGeoSec.Text = (Math.Floor((Math.Abs(decimalDegrees) - Math.Floor(Math.Abs(decimalDegrees))) * 3600 % 60)).ToString("00");
 			}
 			catch
 			{
@@ -874,31 +874,31 @@ namespace Jasta
 				errorProvider.SetError(edtConvGeoDeg, "");
 				errorProvider.SetError(edtConvGeoMin, "");
 				errorProvider.SetError(edtConvGeoSec, "");
-				double j = edtConvGeoDeg.Text.Trim().Length == 0 ? 0 : double.Parse(edtConvGeoDeg.Text.Trim());
-				double mi = edtConvGeoMin.Text.Trim().Length == 0 ? 0 : double.Parse(edtConvGeoMin.Text.Trim());
-				if (j < -180 || j > 180)
+				double degrees = edtConvGeoDeg.Text.Trim().Length == 0 ? 0 : double.Parse(edtConvGeoDeg.Text.Trim());
+				double minutes = edtConvGeoMin.Text.Trim().Length == 0 ? 0 : double.Parse(edtConvGeoMin.Text.Trim());
+				if (degrees < -180 || degrees > 180)
 				{
 					errorProvider.SetError(edtConvGeoDeg, "-180..180");
 					return;
 				}
-				else if (mi < 0 || mi > 59)
+				else if (minutes < 0 || minutes > 59)
 				{
 					errorProvider.SetError(edtConvGeoMin, "0..59");
 					return;
 				}
 				// Seconds are parsed only after degrees and minutes pass their range checks. The
 				// maximum is 59, so 59.5 is rejected.
-				double se = edtConvGeoSec.Text.Trim().Length == 0 ? 0 : double.Parse(edtConvGeoSec.Text.Trim());
-				if (se < 0 || se > 59)
+				double seconds = edtConvGeoSec.Text.Trim().Length == 0 ? 0 : double.Parse(edtConvGeoSec.Text.Trim());
+				if (seconds < 0 || seconds > 59)
 				{
 					errorProvider.SetError(edtConvGeoSec, "0..59");
 					return;
 				}
 				// Only the degrees field carries the sign. Example: -12, 30, 45 gives 12 + (1800 +
 				// 45) / 3600 = 12.5125, shown as "-12.5125".
-				double dd = Math.Abs(j) + ((mi * 60 + se) / 3600);
+				double dd = Math.Abs(degrees) + ((minutes * 60 + seconds) / 3600);
 				this.set_edtConvDec = true;
-				this.edtConvDec.Text = j < 0 ? "-" : "";
+				this.edtConvDec.Text = degrees < 0 ? "-" : "";
 				this.edtConvDec.Text += dd.ToString();
 			}
 			catch

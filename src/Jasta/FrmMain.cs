@@ -198,7 +198,7 @@ namespace Jasta
 
 			Attribute attribProduct = Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(AssemblyProductAttribute));
 			Attribute attribVersion = Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(AssemblyVersionAttribute));
-			Attribute attribCopyright = Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(AssemblyCompanyAttribute));
+			Attribute attribCompany = Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(AssemblyCompanyAttribute));
 			System.Version assemblyVersion = Assembly.GetEntryAssembly().GetName().Version;
 
 			cmdLineArgFile = filename;
@@ -2252,10 +2252,10 @@ namespace Jasta
 
 		private void btnSpeed_Click(object sender, System.EventArgs e)
 		{
-			FrmSpeed frmFind = new FrmSpeed(this.arTrack, gpxFileInfo);
-			if (frmFind.ShowDialog()==DialogResult.OK && frmFind.SelectedTrackIndex>=0)
+			FrmSpeed frmSpeed = new FrmSpeed(this.arTrack, gpxFileInfo);
+			if (frmSpeed.ShowDialog()==DialogResult.OK && frmSpeed.SelectedTrackIndex>=0)
 			{
-				SelectTrackIndex(frmFind.SelectedTrackIndex);
+				SelectTrackIndex(frmSpeed.SelectedTrackIndex);
 			}
 		}
 

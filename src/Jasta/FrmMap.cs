@@ -54,14 +54,14 @@ namespace Jasta
 			sbPanelCoord.Text = "";
 		}
 		#region LoadMap -----------------------------------------------------------
-		public void LoadMap(string path, PointF cordTopLeft, PointF cordBottomRight)
+		public void LoadMap(string path, PointF coordTopLeft, PointF coordBottomRight)
 		{
 			Cursor crs = Cursor.Current;
 			Cursor.Current = Cursors.WaitCursor;
 			sbPanelCoord.Text = "Loading " + path + "...";
 			// Lets the status bar paint the loading text before the blocking load starts.
 			Application.DoEvents();
-			pic.LoadMap(path, cordTopLeft, cordBottomRight);
+			pic.LoadMap(path, coordTopLeft, coordBottomRight);
 			sbPanelCoord.Text = "";
 			UpdateScaleGui();
 			Cursor.Current = crs;

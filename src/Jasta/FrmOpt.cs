@@ -194,9 +194,9 @@ namespace Jasta
 					if (Map != String.Empty)
 					{
 						// Werte einlesen
-						float f1 = float.Parse(edtMapLeft.Text, System.Globalization.NumberStyles.Number);
-						float f2 = float.Parse(edtMapTop.Text, System.Globalization.NumberStyles.Number);
-						pPt = new PointF(f1,f2);
+						float left = float.Parse(edtMapLeft.Text, System.Globalization.NumberStyles.Number);
+						float top = float.Parse(edtMapTop.Text, System.Globalization.NumberStyles.Number);
+						pPt = new PointF(left,top);
 					}
 				}
 				catch { } // ignoriere die Exceptions
@@ -224,9 +224,9 @@ namespace Jasta
 					if (Map != String.Empty)
 					{
 						// Werte einlesen
-						float f1 = float.Parse(edtMapRight.Text);
-						float f2 = float.Parse(edtMapBottom.Text);
-						pPt = new PointF(f1,f2);
+						float right = float.Parse(edtMapRight.Text);
+						float bottom = float.Parse(edtMapBottom.Text);
+						pPt = new PointF(right,bottom);
 					}
 				}
 				catch { } // ignoriere die Exceptions
@@ -860,34 +860,34 @@ namespace Jasta
 					string[] values = new System.IO.FileInfo(Map).Name.Split(new char[] { ' ', '.' });
 					if (values.Length > 4)
 					{
-						float f1 = 0;
-						float f2 = 0;
-						float f3 = 0;
-						float f4 = 0;
-						float fv = 0;
+						float left = 0;
+						float top = 0;
+						float right = 0;
+						float bottom = 0;
+						float number = 0;
 						for(int i=0; i < values.Length; i++)
 						{
 							try 
 							{
-								fv = float.Parse(values.GetValue(i).ToString());
-								if (f2 == 0)
-									f2 = fv;
-								else if (f1 == 0)
-									f1 = fv;
-								else if (f4 == 0)
-									f4 = fv;
-								else if (f3 == 0)
-									f3 = fv;
+								number = float.Parse(values.GetValue(i).ToString());
+								if (top == 0)
+									top = number;
+								else if (left == 0)
+									left = number;
+								else if (bottom == 0)
+									bottom = number;
+								else if (right == 0)
+									right = number;
 							}
 							catch { }
 						}
 						// A missing or non-positive coordinate leaves the corner fields as they
 						// were.
-						if (f1 <= 0 || f2 <= 0 || f3 <= 0 || f4 <= 0)
+						if (left <= 0 || top <= 0 || right <= 0 || bottom <= 0)
 							return;
 
-						MapTopLeft = new PointF(f1, f2);
-						MapBottomRight = new PointF(f3, f4);
+						MapTopLeft = new PointF(left, top);
+						MapBottomRight = new PointF(right, bottom);
 					}
 				}
 			}
@@ -976,12 +976,12 @@ namespace Jasta
 						// file. Any index out of range clears the map selection.
 						if (r.Name == "Map")
 						{
-							int map = int.Parse(r.ReadString());
+							int mapIndex = int.Parse(r.ReadString());
 							// hole map aus listbox
-							if (map < listMaps.Count && map >= 0)
+							if (mapIndex < listMaps.Count && mapIndex >= 0)
 							{
 								chkPath.Checked = true;
-								MapInfo info = listMaps.GetByIndex(map) as MapInfo;
+								MapInfo info = listMaps.GetByIndex(mapIndex) as MapInfo;
 								Map = info.Path;
 								MapTopLeft = info.TopLeft;
 								MapBottomRight = info.BottomRight;
@@ -1028,7 +1028,7 @@ namespace Jasta
 
 				w.WriteStartElement("Units");
 				// Coord is always written as 0 and is never read back.
-				w.WriteElementString("Coord", ((int) 0).ToString());
+				w.WriteElementString("Coord", "0");
 				w.WriteElementString("Speed", ((int) this.Speed).ToString());
 				w.WriteElementString("Altitude", ((int) this.Altitude).ToString());
 				w.WriteElementString("Time", ((int) this.Time).ToString());

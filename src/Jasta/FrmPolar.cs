@@ -502,14 +502,14 @@ namespace Jasta
 				ResourceManager resManager = new ResourceManager(this.GetType().Namespace+".strings", System.Reflection.Assembly.GetExecutingAssembly());
 				g.FillRectangle(Brushes.White, 0, 0, this.Width, this.Height);
 
-				// percentSpace is a fixed margin in pixels between the outer circle and the ring
-				// that stands for maxSpeed. It is not a percentage.
-				int percentSpace = 25;
+				// margin is a fixed space in pixels between the outer circle and the ring that
+				// stands for maxSpeed.
+				int margin = 25;
 				int iSide = this.Height > this.Width ? this.Width: this.Height;
 				PointF ptCenter = new Point(this.Width / 2, this.Height / 2);
 				g.DrawEllipse(Pens.DarkBlue, ptCenter.X - iSide / 2, ptCenter.Y - iSide / 2, iSide, iSide);
-				g.DrawLine(Pens.Gray, ptCenter.X - iSide / 2 + percentSpace, ptCenter.Y, ptCenter.X + iSide / 2 - percentSpace, ptCenter.Y);
-				g.DrawLine(Pens.Gray, ptCenter.X, ptCenter.Y - iSide / 2 + percentSpace, ptCenter.X, ptCenter.Y + iSide / 2 - percentSpace);
+				g.DrawLine(Pens.Gray, ptCenter.X - iSide / 2 + margin, ptCenter.Y, ptCenter.X + iSide / 2 - margin, ptCenter.Y);
+				g.DrawLine(Pens.Gray, ptCenter.X, ptCenter.Y - iSide / 2 + margin, ptCenter.X, ptCenter.Y + iSide / 2 - margin);
 
 				// Gradangaben
 				for (int i = 0; i < 360; i+=5)
@@ -599,44 +599,44 @@ namespace Jasta
 				Pen pen = new Pen(Color.Gray,1.0f);
 				pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
 				// Max-Strike
-				g.DrawEllipse(Pens.Gray, ptCenter.X - iSide / 2 + percentSpace, ptCenter.Y - iSide / 2 + percentSpace, iSide - percentSpace * 2, iSide - percentSpace * 2);
+				g.DrawEllipse(Pens.Gray, ptCenter.X - iSide / 2 + margin, ptCenter.Y - iSide / 2 + margin, iSide - margin * 2, iSide - margin * 2);
 				sText = ((double)maxSpeed).ToString("0")+" "+JastaSettings.ToString(FrmMain.Settings.UnitLength)+"/"+JastaSettings.ToString(FrmMain.Settings.UnitTime);
 				sStrSize = g.MeasureString(sText, font);
-				rcDraw = new RectangleF(ptCenter.X,ptCenter.Y - (iSide / 2) + percentSpace,sStrSize.Width,sStrSize.Height);
+				rcDraw = new RectangleF(ptCenter.X,ptCenter.Y - (iSide / 2) + margin,sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.Black, rcDraw);
 
 				// Ten rings split the inner radius into 10% steps, and only every second ring gets
 				// a label. The labels at 0.2, 0.4, 0.6 and 0.8 of the width read 80%, 60%, 40% and
 				// 20% of maxSpeed.
-				g.DrawEllipse(pen, (float)(ptCenter.X - iSide / 2 + percentSpace + 0.1 * (iSide - percentSpace * 2) / 2), (float)(ptCenter.Y - iSide / 2 + percentSpace + 0.1 * (iSide - percentSpace * 2) / 2), (float)(iSide - percentSpace * 2 - 0.1 * (iSide - percentSpace * 2)), (float)(iSide - percentSpace * 2 - 0.1 * (iSide - percentSpace * 2)));
-				g.DrawEllipse(Pens.Gray, (float)(ptCenter.X - iSide / 2 + percentSpace + 0.2 * (iSide - percentSpace * 2) / 2), (float)(ptCenter.Y - iSide / 2 + percentSpace + 0.2 * (iSide - percentSpace * 2) / 2), (float)(iSide - percentSpace * 2 - 0.2 * (iSide - percentSpace * 2)), (float)(iSide - percentSpace * 2 - 0.2 * (iSide - percentSpace * 2)));
+				g.DrawEllipse(pen, (float)(ptCenter.X - iSide / 2 + margin + 0.1 * (iSide - margin * 2) / 2), (float)(ptCenter.Y - iSide / 2 + margin + 0.1 * (iSide - margin * 2) / 2), (float)(iSide - margin * 2 - 0.1 * (iSide - margin * 2)), (float)(iSide - margin * 2 - 0.1 * (iSide - margin * 2)));
+				g.DrawEllipse(Pens.Gray, (float)(ptCenter.X - iSide / 2 + margin + 0.2 * (iSide - margin * 2) / 2), (float)(ptCenter.Y - iSide / 2 + margin + 0.2 * (iSide - margin * 2) / 2), (float)(iSide - margin * 2 - 0.2 * (iSide - margin * 2)), (float)(iSide - margin * 2 - 0.2 * (iSide - margin * 2)));
 				sText = ((0.8 * maxSpeed)).ToString("0")+" "+JastaSettings.ToString(FrmMain.Settings.UnitLength)+"/"+JastaSettings.ToString(FrmMain.Settings.UnitTime);
 				sStrSize = g.MeasureString(sText, font);
-				rcDraw = new RectangleF(ptCenter.X,(float)(ptCenter.Y - iSide / 2 + percentSpace + 0.2 * (iSide - percentSpace * 2) / 2),sStrSize.Width,sStrSize.Height);
+				rcDraw = new RectangleF(ptCenter.X,(float)(ptCenter.Y - iSide / 2 + margin + 0.2 * (iSide - margin * 2) / 2),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.Black, rcDraw);
 
-				g.DrawEllipse(pen, (float)(ptCenter.X - iSide / 2 + percentSpace + 0.3 * (iSide - percentSpace * 2) / 2), (float)(ptCenter.Y - iSide / 2 + percentSpace + 0.3 * (iSide - percentSpace * 2) / 2), (float)(iSide - percentSpace * 2 - 0.3 * (iSide - percentSpace * 2)), (float)(iSide - percentSpace * 2 - 0.3 * (iSide - percentSpace * 2)));
-				g.DrawEllipse(Pens.Gray, (float)(ptCenter.X - iSide / 2 + percentSpace + 0.4 * (iSide - percentSpace * 2) / 2), (float)(ptCenter.Y - iSide / 2 + percentSpace + 0.4 * (iSide - percentSpace * 2) / 2), (float)(iSide - percentSpace * 2 - 0.4 * (iSide - percentSpace * 2)), (float)(iSide - percentSpace * 2 - 0.4 * (iSide - percentSpace * 2)));
+				g.DrawEllipse(pen, (float)(ptCenter.X - iSide / 2 + margin + 0.3 * (iSide - margin * 2) / 2), (float)(ptCenter.Y - iSide / 2 + margin + 0.3 * (iSide - margin * 2) / 2), (float)(iSide - margin * 2 - 0.3 * (iSide - margin * 2)), (float)(iSide - margin * 2 - 0.3 * (iSide - margin * 2)));
+				g.DrawEllipse(Pens.Gray, (float)(ptCenter.X - iSide / 2 + margin + 0.4 * (iSide - margin * 2) / 2), (float)(ptCenter.Y - iSide / 2 + margin + 0.4 * (iSide - margin * 2) / 2), (float)(iSide - margin * 2 - 0.4 * (iSide - margin * 2)), (float)(iSide - margin * 2 - 0.4 * (iSide - margin * 2)));
 				sText = ((0.6 * maxSpeed)).ToString("0")+" "+JastaSettings.ToString(FrmMain.Settings.UnitLength)+"/"+JastaSettings.ToString(FrmMain.Settings.UnitTime);
 				sStrSize = g.MeasureString(sText, font);
-				rcDraw = new RectangleF(ptCenter.X,(float)(ptCenter.Y - iSide / 2 + percentSpace + 0.4 * (iSide - percentSpace * 2) / 2),sStrSize.Width,sStrSize.Height);
+				rcDraw = new RectangleF(ptCenter.X,(float)(ptCenter.Y - iSide / 2 + margin + 0.4 * (iSide - margin * 2) / 2),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.Black, rcDraw);
 
-				g.DrawEllipse(pen, (float)(ptCenter.X - iSide / 2 + percentSpace + 0.5 * (iSide - percentSpace * 2) / 2), (float)(ptCenter.Y - iSide / 2 + percentSpace + 0.5 * (iSide - percentSpace * 2) / 2), (float)(iSide - percentSpace * 2 - 0.5 * (iSide - percentSpace * 2)), (float)(iSide - percentSpace * 2 - 0.5 * (iSide - percentSpace * 2)));
-				g.DrawEllipse(Pens.Gray, (float)(ptCenter.X - iSide / 2 + percentSpace + 0.6 * (iSide - percentSpace * 2) / 2), (float)(ptCenter.Y - iSide / 2 + percentSpace + 0.6 * (iSide - percentSpace * 2) / 2), (float)(iSide - percentSpace * 2 - 0.6 * (iSide - percentSpace * 2)), (float)(iSide - percentSpace * 2 - 0.6 * (iSide - percentSpace * 2)));
+				g.DrawEllipse(pen, (float)(ptCenter.X - iSide / 2 + margin + 0.5 * (iSide - margin * 2) / 2), (float)(ptCenter.Y - iSide / 2 + margin + 0.5 * (iSide - margin * 2) / 2), (float)(iSide - margin * 2 - 0.5 * (iSide - margin * 2)), (float)(iSide - margin * 2 - 0.5 * (iSide - margin * 2)));
+				g.DrawEllipse(Pens.Gray, (float)(ptCenter.X - iSide / 2 + margin + 0.6 * (iSide - margin * 2) / 2), (float)(ptCenter.Y - iSide / 2 + margin + 0.6 * (iSide - margin * 2) / 2), (float)(iSide - margin * 2 - 0.6 * (iSide - margin * 2)), (float)(iSide - margin * 2 - 0.6 * (iSide - margin * 2)));
 				sText = ((0.4 * maxSpeed)).ToString("0")+" "+JastaSettings.ToString(FrmMain.Settings.UnitLength)+"/"+JastaSettings.ToString(FrmMain.Settings.UnitTime);
 				sStrSize = g.MeasureString(sText, font);
-				rcDraw = new RectangleF(ptCenter.X,(float)(ptCenter.Y - iSide / 2 + percentSpace + 0.6 * (iSide - percentSpace * 2) / 2),sStrSize.Width,sStrSize.Height);
+				rcDraw = new RectangleF(ptCenter.X,(float)(ptCenter.Y - iSide / 2 + margin + 0.6 * (iSide - margin * 2) / 2),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.Black, rcDraw);
 
-				g.DrawEllipse(pen, (float)(ptCenter.X - iSide / 2 + percentSpace + 0.7 * (iSide - percentSpace * 2) / 2), (float)(ptCenter.Y - iSide / 2 + percentSpace + 0.7 * (iSide - percentSpace * 2) / 2), (float)(iSide - percentSpace * 2 - 0.7 * (iSide - percentSpace * 2)), (float)(iSide - percentSpace * 2 - 0.7 * (iSide - percentSpace * 2)));
-				g.DrawEllipse(Pens.Gray, (float)(ptCenter.X - iSide / 2 + percentSpace + 0.8 * (iSide - percentSpace * 2) / 2), (float)(ptCenter.Y - iSide / 2 + percentSpace + 0.8 * (iSide - percentSpace * 2) / 2), (float)(iSide - percentSpace * 2 - 0.8 * (iSide - percentSpace * 2)), (float)(iSide - percentSpace * 2 - 0.8 * (iSide - percentSpace * 2)));
+				g.DrawEllipse(pen, (float)(ptCenter.X - iSide / 2 + margin + 0.7 * (iSide - margin * 2) / 2), (float)(ptCenter.Y - iSide / 2 + margin + 0.7 * (iSide - margin * 2) / 2), (float)(iSide - margin * 2 - 0.7 * (iSide - margin * 2)), (float)(iSide - margin * 2 - 0.7 * (iSide - margin * 2)));
+				g.DrawEllipse(Pens.Gray, (float)(ptCenter.X - iSide / 2 + margin + 0.8 * (iSide - margin * 2) / 2), (float)(ptCenter.Y - iSide / 2 + margin + 0.8 * (iSide - margin * 2) / 2), (float)(iSide - margin * 2 - 0.8 * (iSide - margin * 2)), (float)(iSide - margin * 2 - 0.8 * (iSide - margin * 2)));
 				sText = ((0.2 * maxSpeed)).ToString("0")+" "+JastaSettings.ToString(FrmMain.Settings.UnitLength)+"/"+JastaSettings.ToString(FrmMain.Settings.UnitTime);
 				sStrSize = g.MeasureString(sText, font);
-				rcDraw = new RectangleF(ptCenter.X,(float)(ptCenter.Y - iSide / 2 + percentSpace + 0.8 * (iSide - percentSpace * 2) / 2),sStrSize.Width,sStrSize.Height);
+				rcDraw = new RectangleF(ptCenter.X,(float)(ptCenter.Y - iSide / 2 + margin + 0.8 * (iSide - margin * 2) / 2),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.Black, rcDraw);
 
-				g.DrawEllipse(pen, (float)(ptCenter.X - iSide / 2 + percentSpace + 0.9 * (iSide - percentSpace * 2) / 2), (float)(ptCenter.Y - iSide / 2 + percentSpace + 0.9 * (iSide - percentSpace * 2) / 2), (float)(iSide - percentSpace * 2 - 0.9 * (iSide - percentSpace * 2)), (float)(iSide - percentSpace * 2 - 0.9 * (iSide - percentSpace * 2)));
+				g.DrawEllipse(pen, (float)(ptCenter.X - iSide / 2 + margin + 0.9 * (iSide - margin * 2) / 2), (float)(ptCenter.Y - iSide / 2 + margin + 0.9 * (iSide - margin * 2) / 2), (float)(iSide - margin * 2 - 0.9 * (iSide - margin * 2)), (float)(iSide - margin * 2 - 0.9 * (iSide - margin * 2)));
 				#endregion
 
 				pen.Dispose();
@@ -657,8 +657,8 @@ namespace Jasta
 					double iSpeed = double.Parse(this.slMaxSpeedDirection.GetByIndex(i).ToString());
 					GraphicsPath gp = new GraphicsPath();
 					// Scales speed to the inner ring. maxSpeed maps to radius iSide/2 -
-					// percentSpace, and zero maps to the centre.
-					PointF pt = new PointF(ptCenter.X, (float)(ptCenter.Y - (iSpeed * (iSide/2 - percentSpace)/maxSpeed)));
+					// margin, and zero maps to the centre.
+					PointF pt = new PointF(ptCenter.X, (float)(ptCenter.Y - (iSpeed * (iSide/2 - margin)/maxSpeed)));
 					gp.AddLine(ptCenter, pt);
 					Matrix m = new Matrix();
 					m.RotateAt(float.Parse(iDirection.ToString()), ptCenter);
@@ -688,7 +688,7 @@ namespace Jasta
 					if (ptGpsMark.Speed > 0)
 					{
 						GraphicsPath gpMark = new GraphicsPath();
-						PointF ptMark = new PointF(ptCenter.X, (float)(ptCenter.Y - (ptGpsMark.Speed * (iSide/2 - percentSpace)/maxSpeed)));
+						PointF ptMark = new PointF(ptCenter.X, (float)(ptCenter.Y - (ptGpsMark.Speed * (iSide/2 - margin)/maxSpeed)));
 						// The marked point is rotated the same way as the spokes. Adding 180
 						// before % 360 keeps the result non-negative for headings from 0 to 360.
 						int Direction = Convert.ToInt32((ptGpsMark.Direction - this.Degree + 180) % 360);

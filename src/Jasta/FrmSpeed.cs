@@ -774,10 +774,10 @@ namespace Jasta
                 double fSpeed = 0.0;
 
                 double stats_iTrackDist = 0.0;
-                double stats_iSelectedDist = 0.0;
-                double stats_iTotalDist = 0.0;
-                long stats_iSelectedTimespan = 0;
-                long stats_iTotalTimespan = 0;
+                double iSelectedDist = 0.0;
+                double iTotalDist = 0.0;
+                long iSelectedTimespan = 0;
+                long iTotalTimespan = 0;
 
                 GpsPoint firstTP = arTrack[0] as GpsPoint;
                 GpsPoint lastTP = arTrack[arTrack.Count - 1] as GpsPoint;
@@ -794,18 +794,18 @@ namespace Jasta
                     {
                         actPoint = arTrack[i] as GpsPoint;
 
-                        stats_iTotalTimespan += actPoint.DeltaT.Ticks;
-                        stats_iTotalDist += actPoint.DeltaS;
+                        iTotalTimespan += actPoint.DeltaT.Ticks;
+                        iTotalDist += actPoint.DeltaS;
 
                         // A point counts toward the selection when its own speed is at least the
                         // selected speed. Its DeltaT and DeltaS are added to the selected totals.
                         if (actPoint.Speed >= fSpeed)
                         {
                             // timespan
-                            stats_iSelectedTimespan += actPoint.DeltaT.Ticks;
+                            iSelectedTimespan += actPoint.DeltaT.Ticks;
 
                             // wegstrecke
-                            stats_iSelectedDist += actPoint.DeltaS;
+                            iSelectedDist += actPoint.DeltaS;
                         }
                     }
 
@@ -817,29 +817,29 @@ namespace Jasta
                 // last.
                 if (fSpeed <= 0.0)
                 {
-                    stats_iSelectedDist = stats_iTotalDist = lastTP.DistanceTrack;
-                    stats_iSelectedTimespan = stats_iTotalTimespan = lastTP.Time.Ticks - firstTP.Time.Ticks;
+                    iSelectedDist = iTotalDist = lastTP.DistanceTrack;
+                    iSelectedTimespan = iTotalTimespan = lastTP.Time.Ticks - firstTP.Time.Ticks;
                 }
 
-                System.TimeSpan timespanSelected = new System.TimeSpan(stats_iSelectedTimespan);
+                System.TimeSpan timespanSelected = new System.TimeSpan(iSelectedTimespan);
 
                 lblDistance.Text = String.Format(lblDistanceFmt, fSpeed, JastaSettings.ToString(FrmMain.Settings.UnitSpeed));
                 // The percentage is the selected distance over the total distance. Example: 2.5 of
                 // 10 length units shows 25.00%.
                 edtDistance.Text = String.Format("{0:0.0000} {1} [{2:0.00}%]",
-                    stats_iSelectedDist, JastaSettings.ToString(FrmMain.Settings.UnitLength), stats_iSelectedDist * 100.0 / stats_iTotalDist);
+                    iSelectedDist, JastaSettings.ToString(FrmMain.Settings.UnitLength), iSelectedDist * 100.0 / iTotalDist);
 
                 lblTimespan.Text = String.Format(lblTimespanFmt, fSpeed, JastaSettings.ToString(FrmMain.Settings.UnitSpeed));
                 // Both timespans are in ticks, so their ratio gives the percentage directly.
                 // Example: 120 s of 600 s shows 20.00%.
-                edtTimespan.Text = String.Format("{0} [{1:0.00}%]", timespanSelected.ToString(), (double)(stats_iSelectedTimespan * 100.0 / stats_iTotalTimespan));
+                edtTimespan.Text = String.Format("{0} [{1:0.00}%]", timespanSelected.ToString(), (double)(iSelectedTimespan * 100.0 / iTotalTimespan));
 
                 // The average divides the selected distance, converted to meters, by the selected
                 // time in seconds, then converts from m/s to the display unit. Example: 1500 m in
                 // 300 s gives 5 m/s before conversion.
                 lblAvgSpeed.Text = String.Format(lblAvgSpeedFmt, fSpeed, JastaSettings.ToString(FrmMain.Settings.UnitSpeed));
                 // speed is calculated in m/s here and converted to jasta speed setting
-                double avgSpeedMeterPerSecond = FrmCalc.ConvDistance(stats_iSelectedDist,
+                double avgSpeedMeterPerSecond = FrmCalc.ConvDistance(iSelectedDist,
                     FrmMain.Settings.UnitLength, UnitsLength.Meter) / timespanSelected.TotalSeconds;
                 double avgSpeedConverted = FrmCalc.ConvSpeed(avgSpeedMeterPerSecond, UnitsSpeed.MeterPerSecond, FrmMain.Settings.UnitSpeed);
                 edtAvgSpeed.Text = String.Format("{0:0.0000} {1}",

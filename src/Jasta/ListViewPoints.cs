@@ -138,14 +138,14 @@ namespace Jasta {
             ListViewItem lastVisibleItem = this.GetItemAt(0 + 1, this.ClientSize.Height - 1);
             // When no row lies under the bottom edge, the list ends above it, so the last item is
             // the last visible one.
-            int bottemIndex = ((lastVisibleItem == null) ? this.Items[this.Items.Count - 1].Index : lastVisibleItem.Index);
+            int bottomIndex = ((lastVisibleItem == null) ? this.Items[this.Items.Count - 1].Index : lastVisibleItem.Index);
 
             for (int rowIndex = 0; rowIndex < this.Items.Count; rowIndex++) {
 
                 ListViewItem lvItem = this.Items[rowIndex];
                 // The loop walks all items so that bars left over from rows now off screen are
                 // removed as well.
-                if (rowIndex < topIndex || rowIndex > bottemIndex) {
+                if (rowIndex < topIndex || rowIndex > bottomIndex) {
                     //remove progress bars of scrolled out items
                     if (lvItem.Tag != null)
                         this.Controls.Remove(lvItem.Tag as ProgressBar);

@@ -59,17 +59,17 @@ namespace Jasta
                 if (words[3] != "" & words[4] != "" & words[5] != "" & words[6] != "")
                 {
                     // Coordinates are ddmm.mmmm / dddmm.mmmm, so the two digits before the dot
-                    // start the minutes. For "4807.038", x1 = 48 and y1 = 7.038, giving 48 + 7.038
-                    // / 60 = 48.1173. A value with no dot or fewer than two digits before it makes
-                    // Substring throw, which returns null.
+                    // start the minutes. For "4807.038", latDegrees = 48 and latMinutes = 7.038,
+                    // giving 48 + 7.038 / 60 = 48.1173. A value with no dot or fewer than two digits
+                    // before it makes Substring throw, which returns null.
                     int index1 = words[3].IndexOf('.');
                     int index2 = words[5].IndexOf('.');
-                    double x1 = double.Parse(words[3].Substring(0, index1 - 2), NumberStyles.Number, nf);
-                    double y1 = double.Parse(words[3].Substring(index1 - 2), NumberStyles.Number, nf);
-                    double x2 = double.Parse(words[5].Substring(0, index2 - 2), NumberStyles.Number, nf);
-                    double y2 = double.Parse(words[5].Substring(index2 - 2), NumberStyles.Number, nf);
-                    gpsLatitude = x1 + 100 * y1 / 60 / 100;
-                    gpsLongitude = x2 + 100 * y2 / 60 / 100;
+                    double latDegrees = double.Parse(words[3].Substring(0, index1 - 2), NumberStyles.Number, nf);
+                    double latMinutes = double.Parse(words[3].Substring(index1 - 2), NumberStyles.Number, nf);
+                    double lonDegrees = double.Parse(words[5].Substring(0, index2 - 2), NumberStyles.Number, nf);
+                    double lonMinutes = double.Parse(words[5].Substring(index2 - 2), NumberStyles.Number, nf);
+                    gpsLatitude = latDegrees + 100 * latMinutes / 60 / 100;
+                    gpsLongitude = lonDegrees + 100 * lonMinutes / 60 / 100;
                     // Any hemisphere letter other than "N" is taken as south, and any other than
                     // "E" as west.
                     if (words[4] != "N")
@@ -174,12 +174,12 @@ namespace Jasta
                 {
                     int index1 = words[2].IndexOf('.');
                     int index2 = words[4].IndexOf('.');
-                    double x1 = double.Parse(words[2].Substring(0, index1 - 2), NumberStyles.Number, nf);
-                    double y1 = double.Parse(words[2].Substring(index1 - 2), NumberStyles.Number, nf);
-                    double x2 = double.Parse(words[4].Substring(0, index2 - 2), NumberStyles.Number, nf);
-                    double y2 = double.Parse(words[4].Substring(index2 - 2), NumberStyles.Number, nf);
-                    gpsLatitude = x1 + 100 * y1 / 60 / 100;
-                    gpsLongitude = x2 + 100 * y2 / 60 / 100;
+                    double latDegrees = double.Parse(words[2].Substring(0, index1 - 2), NumberStyles.Number, nf);
+                    double latMinutes = double.Parse(words[2].Substring(index1 - 2), NumberStyles.Number, nf);
+                    double lonDegrees = double.Parse(words[4].Substring(0, index2 - 2), NumberStyles.Number, nf);
+                    double lonMinutes = double.Parse(words[4].Substring(index2 - 2), NumberStyles.Number, nf);
+                    gpsLatitude = latDegrees + 100 * latMinutes / 60 / 100;
+                    gpsLongitude = lonDegrees + 100 * lonMinutes / 60 / 100;
                     if (words[3] != "N")
                     {
                         gpsLatitude = -gpsLatitude;

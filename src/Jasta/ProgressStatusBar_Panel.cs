@@ -72,14 +72,14 @@ namespace Jasta
             int newProgress = (int)(((float)progressPanel.Value / (float)progressPanel.Maximum) * progressPanel.Width);
             if (oldProgress != newProgress)
             {
-                int panelWidth = 0;
+                int panelLeft = 0;
                 // The panel's x offset is the sum of the widths to its left. A panel that is not
                 // in Panels gives IndexOf -1 and offset 0.
                 for (int i = 0; i < this.Panels.IndexOf(progressPanel); i++)
                 {
-                    panelWidth += this.Panels[i].Width;
+                    panelLeft += this.Panels[i].Width;
                 }
-                this.Invalidate(new Rectangle(panelWidth, 0, progressPanel.Width, this.Height));
+                this.Invalidate(new Rectangle(panelLeft, 0, progressPanel.Width, this.Height));
                 // Pending messages are processed so the bar repaints during long work on the UI
                 // thread. Other event handlers can run re-entrantly here.
                 System.Windows.Forms.Application.DoEvents();
