@@ -259,7 +259,7 @@ protected string ImagePath
 			{
 				foreach (DirectoryInfo subDi in baseDir.GetDirectories()) 
 				{
-					alist.AddRange((ICollection) GetAllFiles(subDi, includeSubDirs));
+					alist.AddRange(GetAllFiles(subDi, includeSubDirs));
 				}
 			}
 			return alist;

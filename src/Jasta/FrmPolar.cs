@@ -71,7 +71,7 @@ namespace Jasta
 			// Splits the circle into 16 sectors of 22.5°; the +10.25 offset starts sector 0 at
 			// about 349.75°. Example: 350 gives floor(360.25/22.5)=16 and 100 gives
 			// floor(110.25/22.5)=4, "E".
-			int Richtung = Convert.ToInt32(Math.Floor(((double)this.trackBarWindDirection.Value + 10.25) / (360.0 / 16)));
+			int Richtung = Convert.ToInt32(Math.Floor((this.trackBarWindDirection.Value + 10.25) / (360.0 / 16)));
 			switch (Richtung)
 			{
 				// Values from about 349.75° up to 360 land in sector 16, so it shares the "N"
@@ -522,7 +522,7 @@ namespace Jasta
 						GraphicsPath gp = new GraphicsPath();
 						gp.AddLine(ptCenter.X, ptCenter.Y - iSide / 2, ptCenter.X, ptCenter.Y - iSide / 2 + iLen);
 						Matrix m = new Matrix();
-						m.RotateAt(float.Parse(i.ToString()), ptCenter);
+						m.RotateAt(i, ptCenter);
 						gp.Transform(m);
 						g.DrawPath(Pens.DarkBlue, gp);
 						m.Dispose();
@@ -545,37 +545,37 @@ namespace Jasta
 
 				// Each rim label shows the heading that sits at that screen angle once the display
 				// is rotated. Example: with Degree 270 the top label reads 90°.
-				sText = (((int)(this.Degree)+180) % 360).ToString("0")+"°";
+				sText = ((this.Degree+180) % 360).ToString("0")+"°";
 				sStrSize = g.MeasureString(sText, font);
 				rcDraw = new RectangleF(ptCenter.X - (sStrSize.Width / 2),ptCenter.Y - (iSide / 2),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.DarkBlue, rcDraw);
 				// The trailing space on the right-hand diagonal labels, and the leading space on
 				// the left-hand ones, keep the text clear of the circle edge.
-				sText = (((int)(45 + this.Degree)+180) % 360).ToString("0")+"° ";
+				sText = ((45 + this.Degree+180) % 360).ToString("0")+"° ";
 				sStrSize = g.MeasureString(sText, font);
 				rcDraw = new RectangleF((float)(ptCenter.X + radius45 * iSide / 2.0 - sStrSize.Width),(float)(ptCenter.Y - radius45 * iSide / 2.0),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.DarkBlue, rcDraw);
-				sText = (((int)(90 + this.Degree)+180) % 360).ToString("0")+"°";
+				sText = ((90 + this.Degree+180) % 360).ToString("0")+"°";
 				sStrSize = g.MeasureString(sText, font);
 				rcDraw = new RectangleF(ptCenter.X + (iSide/2) - sStrSize.Width,ptCenter.Y - (sStrSize.Height / 2),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.DarkBlue, rcDraw);
-				sText = (((int)(135 + this.Degree)+180) % 360).ToString("0")+"° ";
+				sText = ((135 + this.Degree+180) % 360).ToString("0")+"° ";
 				sStrSize = g.MeasureString(sText, font);
 				rcDraw = new RectangleF((float)(ptCenter.X + radius45 * iSide / 2.0 - sStrSize.Width),(float)(ptCenter.Y + radius45 * iSide / 2.0 - sStrSize.Height),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.DarkBlue, rcDraw);
-				sText = (((int)(180 + this.Degree)+180) % 360).ToString("0")+"°";
+				sText = ((180 + this.Degree+180) % 360).ToString("0")+"°";
 				sStrSize = g.MeasureString(sText, font);
 				rcDraw = new RectangleF(ptCenter.X - (sStrSize.Width / 2),ptCenter.Y + (iSide/2) - sStrSize.Height,sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.DarkBlue, rcDraw);
-				sText =" "+(((int)(225 + this.Degree)+180) % 360).ToString("0")+"°";
+				sText =" "+((225 + this.Degree+180) % 360).ToString("0")+"°";
 				sStrSize = g.MeasureString(sText, font);
 				rcDraw = new RectangleF((float)(ptCenter.X - radius45 * iSide / 2.0),(float)(ptCenter.Y + radius45 * iSide / 2.0 - sStrSize.Height),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.DarkBlue, rcDraw);
-				sText = (((int)(270 + this.Degree)+180) % 360).ToString("0")+"°";
+				sText = ((270 + this.Degree+180) % 360).ToString("0")+"°";
 				sStrSize = g.MeasureString(sText, font);
 				rcDraw = new RectangleF(ptCenter.X - (iSide/2),ptCenter.Y - (sStrSize.Height / 2),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.DarkBlue, rcDraw);
-				sText =" "+(((int)(315 + this.Degree)+180) % 360).ToString("0")+"°";
+				sText =" "+((315 + this.Degree+180) % 360).ToString("0")+"°";
 				sStrSize = g.MeasureString(sText, font);
 				rcDraw = new RectangleF((float)(ptCenter.X - radius45 * iSide / 2.0),(float)(ptCenter.Y - radius45 * iSide / 2.0),sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.DarkBlue, rcDraw);
@@ -600,7 +600,7 @@ namespace Jasta
 				pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
 				// Max-Strike
 				g.DrawEllipse(Pens.Gray, ptCenter.X - iSide / 2 + margin, ptCenter.Y - iSide / 2 + margin, iSide - margin * 2, iSide - margin * 2);
-				sText = ((double)maxSpeed).ToString("0")+" "+JastaSettings.ToString(FrmMain.Settings.UnitLength)+"/"+JastaSettings.ToString(FrmMain.Settings.UnitTime);
+				sText = maxSpeed.ToString("0")+" "+JastaSettings.ToString(FrmMain.Settings.UnitLength)+"/"+JastaSettings.ToString(FrmMain.Settings.UnitTime);
 				sStrSize = g.MeasureString(sText, font);
 				rcDraw = new RectangleF(ptCenter.X,ptCenter.Y - (iSide / 2) + margin,sStrSize.Width,sStrSize.Height);
 				g.DrawString(sText, font, Brushes.Black, rcDraw);
@@ -661,7 +661,7 @@ namespace Jasta
 					PointF pt = new PointF(ptCenter.X, (float)(ptCenter.Y - (iSpeed * (iSide/2 - margin)/maxSpeed)));
 					gp.AddLine(ptCenter, pt);
 					Matrix m = new Matrix();
-					m.RotateAt(float.Parse(iDirection.ToString()), ptCenter);
+					m.RotateAt(iDirection, ptCenter);
 					gp.Transform(m);
 					g.DrawPath(Pens.DarkBlue, gp);
 
@@ -689,12 +689,11 @@ namespace Jasta
 					{
 						GraphicsPath gpMark = new GraphicsPath();
 						PointF ptMark = new PointF(ptCenter.X, (float)(ptCenter.Y - (ptGpsMark.Speed * (iSide/2 - margin)/maxSpeed)));
-						// The marked point is rotated the same way as the spokes. Adding 180
-						// before % 360 keeps the result non-negative for headings from 0 to 360.
+						// The marked point is rotated the same way as the spokes.
 						int Direction = Convert.ToInt32((ptGpsMark.Direction - this.Degree + 180) % 360);
 						gpMark.AddLine(ptCenter, ptMark);
 						Matrix m = new Matrix();
-						m.RotateAt(float.Parse(Direction.ToString()), ptCenter);
+						m.RotateAt(Direction, ptCenter);
 						gpMark.Transform(m);
 						Pen pen_Mark = new Pen(Color.Red, 2.0f);
 						g.DrawPath(pen_Mark, gpMark);

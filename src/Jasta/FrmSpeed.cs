@@ -773,7 +773,6 @@ namespace Jasta
 
                 double fSpeed = 0.0;
 
-                double stats_iTrackDist = 0.0;
                 double iSelectedDist = 0.0;
                 double iTotalDist = 0.0;
                 long iSelectedTimespan = 0;
@@ -832,7 +831,7 @@ namespace Jasta
                 lblTimespan.Text = String.Format(lblTimespanFmt, fSpeed, JastaSettings.ToString(FrmMain.Settings.UnitSpeed));
                 // Both timespans are in ticks, so their ratio gives the percentage directly.
                 // Example: 120 s of 600 s shows 20.00%.
-                edtTimespan.Text = String.Format("{0} [{1:0.00}%]", timespanSelected.ToString(), (double)(iSelectedTimespan * 100.0 / iTotalTimespan));
+                edtTimespan.Text = String.Format("{0} [{1:0.00}%]", timespanSelected.ToString(), iSelectedTimespan * 100.0 / iTotalTimespan);
 
                 // The average divides the selected distance, converted to meters, by the selected
                 // time in seconds, then converts from m/s to the display unit. Example: 1500 m in
@@ -843,7 +842,7 @@ namespace Jasta
                     FrmMain.Settings.UnitLength, UnitsLength.Meter) / timespanSelected.TotalSeconds;
                 double avgSpeedConverted = FrmCalc.ConvSpeed(avgSpeedMeterPerSecond, UnitsSpeed.MeterPerSecond, FrmMain.Settings.UnitSpeed);
                 edtAvgSpeed.Text = String.Format("{0:0.0000} {1}",
-                     FrmCalc.ConvSpeed(avgSpeedMeterPerSecond, UnitsSpeed.MeterPerSecond, FrmMain.Settings.UnitSpeed), JastaSettings.ToString(FrmMain.Settings.UnitSpeed));
+                     avgSpeedConverted, JastaSettings.ToString(FrmMain.Settings.UnitSpeed));
             }
 
         }

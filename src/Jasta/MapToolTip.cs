@@ -130,7 +130,7 @@ namespace Jasta
 				// width is the text width plus 6.
 				Rectangle rect = new Rectangle(
 					new Point(ptShowTooltipTextMousePosition.X, ptShowTooltipTextMousePosition.Y - yMoveTextTop/2),
-					new Size((int)(size.Width + 6), (int)size.Height + 0));
+					new Size((int)(size.Width + 6), (int)size.Height));
 				rect.Y += yMoveTextTop/2;
 				rect.Y -= rect.Height;
 
@@ -247,8 +247,6 @@ namespace Jasta
 
 		void HideForm()
 		{
-			Rectangle rect = this.Bounds;
-
 			if( fadeOut && fadeOutTimer != null )
 			{
 				fadeOutTimer.Tick += ehFadeOut;

@@ -64,7 +64,7 @@ namespace Jasta
 
                 // Example: a width of 1000 and a last HDistanceTrack of 25 give 40 pixels per
                 // unit, so distance 12.5 maps to x 500 when the track starts at 0.
-                scaleWidth = (double)Image.Width/(double)gpsLast.HDistanceTrack;
+                scaleWidth = (double)Image.Width/gpsLast.HDistanceTrack;
 
                 return new Point((int)((distance - gpsFirst.HDistanceTrack) * scaleWidth), 0);
             }
@@ -187,7 +187,7 @@ namespace Jasta
 
                 GpsPoint gpsFirst=(GpsPoint)arTrack[0];
                 GpsPoint gpsLast=(GpsPoint)arTrack[arTrack.Count-1];
-                double scaleWidth=(double)Image.Width/(double)gpsLast.HDistanceTrack;
+                double scaleWidth=(double)Image.Width/gpsLast.HDistanceTrack;
                 double scaleHeight=(maxH>Image.Height) ? (double)Image.Height/maxH : 1.0;
 
                 GraphicsPath graphicsPath = new GraphicsPath(FillMode.Winding);
@@ -233,14 +233,14 @@ namespace Jasta
                 graphicsPathSelected.Dispose();
                 // Integer division: a height of 200 puts the grid lines at 50, 100 and 150. The
                 // labels give maxH at the top and 3/4, 1/2 and 1/4 of it at these lines.
-                g.DrawLine(Pens.Gray, new Point(0, Convert.ToInt32(Image.Height / 4)), new Point(Image.Width, Convert.ToInt32(Image.Height / 4)));
-                g.DrawLine(Pens.Gray, new Point(0, Convert.ToInt32(Image.Height / 2)), new Point(Image.Width, Convert.ToInt32(Image.Height / 2)));
-                g.DrawLine(Pens.Gray, new Point(0, Convert.ToInt32(Image.Height / 4 * 3)), new Point(Image.Width, Convert.ToInt32(Image.Height / 4 * 3)));
+                g.DrawLine(Pens.Gray, new Point(0, Image.Height / 4), new Point(Image.Width, Image.Height / 4));
+                g.DrawLine(Pens.Gray, new Point(0, Image.Height / 2), new Point(Image.Width, Image.Height / 2));
+                g.DrawLine(Pens.Gray, new Point(0, Image.Height / 4 * 3), new Point(Image.Width, Image.Height / 4 * 3));
                 Font f = new Font("Times New Roman", 6);
                 g.DrawString(String.Format("{0:0.0} {1}", maxH, JastaSettings.ToString(FrmMain.Settings.UnitHeight)), f, Brushes.Black, 0, 1);
-                g.DrawString(String.Format("{0:0.0} {1}", maxH/4*3, JastaSettings.ToString(FrmMain.Settings.UnitHeight)), f, Brushes.Black, 0, Convert.ToInt32(Image.Height / 4 + 1));
-                g.DrawString(String.Format("{0:0.0} {1}", maxH/2, JastaSettings.ToString(FrmMain.Settings.UnitHeight)), f, Brushes.Black, 0, Convert.ToInt32(Image.Height / 2 + 1));
-                g.DrawString(String.Format("{0:0.0} {1}", maxH/4, JastaSettings.ToString(FrmMain.Settings.UnitHeight)), f, Brushes.Black, 0, Convert.ToInt32(Image.Height / 4 * 3 + 1));
+                g.DrawString(String.Format("{0:0.0} {1}", maxH/4*3, JastaSettings.ToString(FrmMain.Settings.UnitHeight)), f, Brushes.Black, 0, Image.Height / 4 + 1);
+                g.DrawString(String.Format("{0:0.0} {1}", maxH/2, JastaSettings.ToString(FrmMain.Settings.UnitHeight)), f, Brushes.Black, 0, Image.Height / 2 + 1);
+                g.DrawString(String.Format("{0:0.0} {1}", maxH/4, JastaSettings.ToString(FrmMain.Settings.UnitHeight)), f, Brushes.Black, 0, Image.Height / 4 * 3 + 1);
                 f.Dispose();
             }
         }
