@@ -75,9 +75,9 @@ namespace Jasta
 
 			// Set defaults
 			cbCoord.SelectedIndex = 0;
-			cbAltitude.SelectedIndex = 1;
-			cbSpeed.SelectedIndex = 1;
-			cbTime.SelectedIndex = 2;
+			cbAltitude.SelectedIndex = (int) UnitsLength.Meter;
+			cbSpeed.SelectedIndex = (int) UnitsSpeed.KilometerPerHour;
+			cbTime.SelectedIndex = (int) TimeFormats.Timespan;
 			rbIntervallVar.Checked = true;
 			rbIntervallFix.Checked = false;
 			udIntervallValue.Value = 1;
@@ -869,7 +869,7 @@ namespace Jasta
 						{
 							try 
 							{
-								number = float.Parse(values.GetValue(i).ToString());
+								number = float.Parse(values[i]);
 								if (top == 0)
 									top = number;
 								else if (left == 0)

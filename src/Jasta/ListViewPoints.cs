@@ -77,12 +77,12 @@ namespace Jasta {
         const int WM_USER = 0x400;
         const int OCM__BASE = 0x2000;
         const int WM_NOTIFY = 0x004E;
-        const int OCM_NOTIFY = 0x2000 + WM_NOTIFY;
+        const int OCM_NOTIFY = OCM__BASE + WM_NOTIFY;
         const int LVN_FIRST = -100;
         const int LVN_ITEMCHANGED = LVN_FIRST - 1;
         const int LVN_DELETEITEM = LVN_FIRST - 3;
-        const int LVM_SCROLL = 0x1000 + 20;
-        const int LVM_GETHEADER = 0x1000 + 31;
+        const int LVM_SCROLL = LVM_FIRST + 20;
+        const int LVM_GETHEADER = LVM_FIRST + 31;
         const int WM_HSCROLL = 0x0114;
         const int WM_VSCROLL = 0x0115;
         const int HDN_FIRST = (0 - 300);
@@ -310,7 +310,7 @@ namespace Jasta {
 
             public ColumnHeaderControl(ListView Parent) {
                 this.parent = Parent;
-                this.hwndHeader = SendMessage(parent.Handle, (int)LVM_GETHEADER, 0, 0);
+                this.hwndHeader = SendMessage(parent.Handle, LVM_GETHEADER, 0, 0);
                 this.AssignHandle(hwndHeader);
             }
 
@@ -319,7 +319,7 @@ namespace Jasta {
                     RECT r = new RECT();
                     Rectangle bounds = new Rectangle(0, 0, 0, 0); ;
                     for (int i = 0; i < parent.Columns.Count; i++) {
-                        SendMessage(hwndHeader, (int)HDM_GETITEMRECT, (int)i, ref r);
+                        SendMessage(hwndHeader, HDM_GETITEMRECT, i, ref r);
                         if (i == 0)
                             bounds = new Rectangle(r.left, r.top, r.right - r.left, r.bottom - r.top);
                         else
@@ -335,7 +335,7 @@ namespace Jasta {
 
             public Rectangle GetItemBounds(int index) {
                 RECT r = new RECT();
-                SendMessage(hwndHeader, (int)HDM_GETITEMRECT, (int)index, ref r);
+                SendMessage(hwndHeader, HDM_GETITEMRECT, index, ref r);
                 return new Rectangle(r.left, r.top, r.right - r.left, r.bottom - r.top);
             }
         }
