@@ -175,7 +175,7 @@ public class FrmGPSDownload : System.Windows.Forms.Form
 
     /// <summary>
     /// Ports are 1-based and combo indexes are 0-based, so port 3 is index 2. With the eight listed
-    /// items, a value outside 1..8 makes the setter throw ArgumentOutOfRangeException.
+    /// items, a value outside 0..8 makes the setter throw ArgumentOutOfRangeException; 0 selects none.
     /// </summary>
     public int Port
     {

@@ -593,7 +593,7 @@ namespace Jasta
 			objCopy.SetData(System.Windows.Forms.DataFormats.Bitmap, false, bmpImg);
 			// Passing true keeps the data on the clipboard after the application exits.
 			Clipboard.SetDataObject(objCopy, true);
-			// The bitmap is not disposed: this host's clipboard keeps it and reads it only when it is pasted.
+			// The bitmap is not disposed: Mono's clipboard keeps it and reads it only when it is pasted.
 		}
 		#endregion
 

@@ -55,8 +55,8 @@ namespace Jasta
         string lblAvgSpeedFmt = string.Empty;
 
         /// <summary>
-        /// The track is a list of GpsPoint objects in time order. Statistics are computed once here
-        /// and are not recomputed while the dialog stays open.
+        /// The track is a list of GpsPoint objects in time order. The run and speed lists are
+        /// computed once here; the totals below them follow the selected speed.
         /// </summary>
         public FrmSpeed(System.Collections.ArrayList arTrack, GpxFileInfo fileInfo)
         {

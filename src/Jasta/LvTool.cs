@@ -146,7 +146,7 @@ namespace Shared.Tools.ListView
 			Font font = this.listView.Font;
 			if (!((PrintDocument)sender).PrintController.IsPreview)
 			{
-				// This host's printer places text in points whatever the page unit, and enlarges a
+				// Mono's printer places text in points whatever the page unit, and enlarges a
 				// font given in points: the printed page is laid out in points (the margins are in
 				// 1/100 inch), with the font's size given in that unit.
 				e.Graphics.PageUnit = GraphicsUnit.Point;

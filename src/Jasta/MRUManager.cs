@@ -18,7 +18,7 @@ namespace Jasta
 		private string registryKey;
 
 		/// <summary>
-		/// Loads the list of the owner's files kept under HKCU\registryPath.
+		/// Loads the list of files kept under HKCU\registryPath\MRU.
 		/// </summary>
 		public void Initialize(IMRUClient owner, string registryPath)
 		{

@@ -23,7 +23,7 @@ namespace Jasta
         #endregion Constructor
 
         #region Drawing
-        // Draws the border and progress for the ProgressPanel, and creates a text overlay for any panel
+        // Draws a ProgressPanel's bar and its text over it; other panels are drawn by the base class.
         protected override void OnDrawItem(StatusBarDrawItemEventArgs sbdevent)
         {
             // Matches the exact type by name, so a subclass of ProgressPanel is drawn by the base
